@@ -1,0 +1,4 @@
+namespace PriroRio.Common
+{
+    public delegate void IPCMessageReceived(string message);
+}

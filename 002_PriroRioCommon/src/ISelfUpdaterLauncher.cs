@@ -1,0 +1,10 @@
+using StructureMap;
+
+namespace PriroRio.Common
+{
+    [PluginFamily("Default")]
+    public interface ISelfUpdaterLauncher
+    {
+        void LaunchSelfUpdater(bool silentLaunch);
+    }
+}

@@ -1,0 +1,10 @@
+using StructureMap;
+
+namespace PriroRio.Common
+{
+    [PluginFamily("Default")]
+    public interface IUrlLauncher
+    {
+        bool LaunchUrl(string url);
+    }
+}

@@ -1,0 +1,10 @@
+namespace PriroRio.Common.MIFSystemUtility
+{
+	public enum MSICONDITION
+	{
+		MSICONDITION_FALSE,
+		MSICONDITION_TRUE,
+		MSICONDITION_NONE,
+		MSICONDITION_ERROR
+	}
+}

@@ -1,0 +1,21 @@
+namespace PriroRio.UpdateEngine
+{
+    using System.Collections.Generic;
+    using StructureMap;
+    using PriroRio.Common;
+
+    [PluginFamilyAttribute("Default", IsSingleton = true)]
+    public interface IPluginManager
+    {
+        bool LoadPlugins();
+
+        void AddPlugin(PriroRio.Common.IUpdatePlugin plugin);
+
+        List<PriroRio.Common.IUpdatePlugin> Plugins
+        {
+            get;
+        }
+
+        void ResetPlugins();
+    }
+}

@@ -1,0 +1,19 @@
+using System;
+
+using StructureMap;
+
+namespace PriroRio.UpdatePresentation
+{
+	[PluginFamily("Default")]
+	public interface IDownloadingPageView : IPageView
+	{
+		void SetTotalProgress(int max, int value);
+		void SetCurrentProgress(int max, int value);
+		void SetOverallLabelDownloading(int current, int overall, TimeSpan currentTime);
+		void SetOverallLabelDownloading(int current, int overall);
+		void SetCurrentLabelDownloading(string name, ulong sizeLeft, ulong sizeTotal);
+		void SetOverallLabelUncompressing();
+		void SetCurrentLabelUncompressing(int current, int total);
+		void SetCurrentProgressContinuous();
+	}
+}

@@ -1,0 +1,7 @@
+namespace PriroRio.UpdatePresentation
+{
+	public interface IPagePresenter : IPresenter
+    {
+        void Display();
+    }
+}

@@ -1,0 +1,9 @@
+namespace PriroRio.UpdatePresentation
+{
+	public interface IPageView : IView
+	{
+		void Display();
+		
+		UpdateServicePagePresenterBase Presenter {get;}
+	}
+}

@@ -1,0 +1,7 @@
+namespace PriroRio.UpdatePresentation
+{
+	public interface IPresenter
+	{
+		IView View {get; set;}
+	}
+}
