@@ -14,9 +14,9 @@ namespace TELRAVIK.UpdateService.LegacyExe
             // For example, arguments a b and c become "a b" "c"; with no arguments this gives an
             // empty string.
             var allArgs = string.Join(" ", args.Select(a => "\"" + a + "\""));
-            TELRAVIK.UpdateService.Common.IContext ctx = new TELRAVIK.UpdateService.Common.Context(new TELRAVIK.UpdateService.Common.RegistryUtils());
-            var launcher = new TELRAVIK.UpdateService.Common.LaunchProcess();
-            launcher.Launch(ctx.RegisteredUpdateServiceExe, allArgs, true, false, true, true);
+            PriroRio.Common.IContext ctx = new PriroRio.Common.Context(new PriroRio.Common.RegistryUtils());
+            var launcher = new PriroRio.Common.LaunchProcess();
+            launcher.Launch(ctx.RegisteredUpdateServiceExe, allArgs, true, false);
         }
     }
 }

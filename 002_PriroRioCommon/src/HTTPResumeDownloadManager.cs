@@ -7,7 +7,7 @@ using StructureMap;
 
 namespace PriroRio.Common
 {
-    [Pluggable("Default", "")]
+    [Pluggable("Default")]
     public class HTTPResumeDownloadManager : IDownloadManager
     {
         Dictionary<string, DownloadItem> m_downloads = null;
@@ -104,7 +104,7 @@ namespace PriroRio.Common
             m_downloadInformation.IsProgressKnown = e.IsProgressKnown;
             m_downloadInformation.CurrentSize = (((ulong)e.CompleteFileSize));
             m_downloadInformation.CurrentSizeLeft = (((ulong)e.CompleteFileSize - (ulong)e.DownloadedSize));
-            m_downloadInformation.TotalTime = ((long)(e.TimeRemaining));
+            m_downloadInformation.TotalTime = e.TimeRemaining;
         }
 
         void OnDownloadComplete(object sender, EventArgs e)

@@ -22,7 +22,8 @@ namespace PriroRio.Common
     {
         Active = 0,     // SSP is currently active for this serial number
         NotActive = 1,  // SSP is not currently active for this serial number
-        Expired = 2     // SSP has expired for this serial number
+        Expired = 2,    // SSP has expired for this serial number
+        NotFound = 3    // No SSP is known for this serial number
     }
 
     public enum RemoteAdminModes

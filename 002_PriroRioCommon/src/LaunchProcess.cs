@@ -8,7 +8,7 @@ namespace PriroRio.Common
     /// Implementation of a Process Invoker.  IProcessInvoker because
     /// a utility to invoke a external executable.
     /// </summary>
-    [PluggableAttribute("Default", "")]
+    [PluggableAttribute("Default")]
     public sealed class LaunchProcess : ILaunchProcess
     {
         private Process process;

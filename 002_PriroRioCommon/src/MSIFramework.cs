@@ -4,7 +4,7 @@ using StructureMap;
 
 namespace PriroRio.Common
 {
-    [Pluggable("Default", "")]
+    [Pluggable("Default")]
     public class MSIFramework : IMSIFramework
     {
         static readonly IReport Report = ObjectFactory.GetInstance<IReport>();
@@ -51,7 +51,7 @@ namespace PriroRio.Common
 
             foreach (MIFSystemUtility.DorbeRel.Product p in m_productList)
             {
-                if (p.GetNIUpdateProductCode() == productCode)
+                if (p.GetIxleRelProductCode() == productCode)
                     return true;
             }
             return false;
@@ -68,10 +68,10 @@ namespace PriroRio.Common
                 string v = string.Empty;
                 try
                 {
-                    id = p.GetNIUpdateProductCode();
+                    id = p.GetIxleRelProductCode();
                     if (id != string.Empty)
                     {
-                        v = p.GetNIUpdateProductVersion();
+                        v = p.GetIxleRelProductVersion();
                         if (v == string.Empty)
                             v = p.GetVersion();
 

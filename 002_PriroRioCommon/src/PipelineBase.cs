@@ -137,7 +137,7 @@ namespace PriroRio.Common
         /// messages,  however,  changes must still call this base method.</remarks>
         protected virtual void CheckResult(Int32 returnValue)
         {
-            if ((PipelineReturnCode) returnValue != PipelineReturnCode.Aborted &&
+            if ((PipelineReturnCode) returnValue != PipelineReturnCode.RequestInactive &&
                 returnValue != (Int32) PipelineReturnCode.Success)
             {
                 throw new Exception("Pipeline Error: " + returnValue);

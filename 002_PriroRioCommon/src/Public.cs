@@ -3,16 +3,6 @@ using PriroRio.Common.MIFSystemUtility;
 namespace PriroRio.Common
 {
     #region Enumerations
-    /// <summary>
-    /// Options for the schedule days of the updates
-    /// </summary>
-    public enum OptionsScheduleDays
-    {
-        Day = 0,
-        Week = 1,
-        Month =2,
-    }
-
     public enum ErrorType
     {
         NoErrorMessage = 0,

@@ -334,7 +334,7 @@ namespace PriroRio.Common
 
         public void LogError(string name, string message, params object[] args)
         {
-            LogError(name, String.Format(message, args));
+            LogError(name, (object)String.Format(message, args));
         }
 
         public void LogError(string name, string message, Exception exception, params object[] args)

@@ -51,7 +51,7 @@ namespace PriroRio.Common
                 string[] subKeys = regUtils.GetSubKeyNames(false, RegistryUtils.USRegKeys.SchedulerTasks);
                 foreach (string subKey in subKeys)
                 {
-                    if (subKey == task)
+                    if (String.Equals(subKey, task, StringComparison.OrdinalIgnoreCase))
                         return true;
                 }
             }

@@ -9,7 +9,7 @@ using System;
 using StructureMap;
 
 namespace PriroRio.Common {
-    [Pluggable("Default","")]
+    [Pluggable("Default")]
     public class ToastWrapper : IToaster {
         /// <summary>
         /// Resolved once from the StructureMap container when the class is first used, and shared

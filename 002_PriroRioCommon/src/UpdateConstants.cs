@@ -3,7 +3,6 @@ using System.IO;
 using Microsoft.Win32;
 using Nini.Config;
 using StructureMap;
-using Wrapper;
 
 namespace PriroRio.Common
 {

@@ -9,7 +9,7 @@ using System;
 using StructureMap;
 
 namespace PriroRio.Common {
-    [Pluggable("Default","")]
+    [Pluggable("Default")]
     public class UpdateOptions : IUpdateOptions {
         private IUpdateConfig _config;
 

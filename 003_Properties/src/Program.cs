@@ -16,7 +16,7 @@ class Program
 {
 	// Enforce instance uniqueness
 	static HiddenManagerForm	s_Toaster = null;
-    static SingleInstance	s_si = new SingleInstance( "Toaster", SingleInstance.Uniqueness.PerApplication );
+    static SingleInstance	s_si = new SingleInstance( "Toaster", SingleInstance.Uniqueness.BySystem );
 
 	/// <summary>
 	/// The main entry point for the application.
@@ -32,9 +32,9 @@ class Program
 
 			// This must happen before the form loads, because ToastManager's constructor already
 			// resolves ITaskScheduler.
-			StructureMapConfiguration.UseDefaultStructureMapConfigFile = false;
-			StructureMapConfiguration.ScanAssemblies().IncludeTheCallingAssembly();
-			StructureMapConfiguration.ScanAssemblies().IncludeAssemblyContainingType<PriroRio.Common.TaskScheduler>();
+			ObjectFactory.Initialize( x => { x.UseDefaultStructureMapConfigFile = false;
+			x.Scan( s => s.TheCallingAssembly() );
+			x.Scan( s => s.AssemblyContainingType<PriroRio.Common.TaskScheduler>() ); } );
 
 			// Enable XP skinning
 			Application.EnableVisualStyles();

@@ -119,7 +119,7 @@ public class ToastForm : Form
 		this.m_ClosedDelegate	= closedDelegate;
 
 		// Configure UI
-		if ( this.m_Data.BackgroundImage == ToastData.BackgroundType.UpdateIcon )
+		if ( this.m_Data.BackgroundImage == ToastData.BackgroundType.NI )
 		{
 			this.BackgroundImage		= Resources.ToastBackgroundNI;
 		}

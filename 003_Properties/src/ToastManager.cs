@@ -353,7 +353,7 @@ class ToastManager
 			ITaskScheduler taskScheduler				= ObjectFactory.GetInstance<ITaskScheduler>();
 			String	toasterExecutable		= UpdateConstants.ToasterExe;
 			taskScheduler.ScheduleTask( ToastPublisher.ToasterTaskName, toasterExecutable, toasterExecutable,
-				DateTime.Now + GetNextUpdateTime(), ScheduledExecutionFrequency.OnDemand );
+				DateTime.Now + GetNextUpdateTime(), ScheduledExecutionFrequency.OnceOnlyTask );
 		}
 		// The hide callback closes the hidden host form.
 		if (this.m_HideToaster != null)

@@ -105,7 +105,7 @@ namespace PriroRio.UpdatePluginLaunchConditions
             }
             else
             {
-                throw (new UpdateServiceException(UpdateWizard.Common.ErrorType.Information, "Errror updating Launch Condition Evaluator", true));
+                throw (new UpdateServiceException(ErrorType.NoErrorMessage, "Errror updating Launch Condition Evaluator", true));
             }
         }
 
@@ -114,7 +114,7 @@ namespace PriroRio.UpdatePluginLaunchConditions
             // Invoke pipeline.
             IWebPipeline pipeline = ObjectFactory.GetInstance<IWebPipeline>();
             pipeline.ResetPipeline();
-            pipeline.QueryOpenGroup(WsContentQueryType.And);
+            pipeline.QueryOpenGroup(WsContentQueryType.WsContentQuery_And);
             // Make sure this is an update content type.
             pipeline.QueryAddTerm("contentType", "UPDATE");
             // Are we in the don't care condition?
@@ -128,9 +128,9 @@ namespace PriroRio.UpdatePluginLaunchConditions
             // Get all launch condition updates.
             pipeline.QueryAddTerm("updateProductCode", UpdateConstants.LaunchConditionsUPC);
             // Which new updates to the installed UPC is greater than the installed version?
-            pipeline.QueryAddText("updateProductVersion", pluginVersion, false, WsCompareType.GreaterThan);
+            pipeline.QueryAddText("updateProductVersion", pluginVersion, false, WsCompareType.WsCompareType_GreaterThan);
             // Look for any launch condition updates specifying a minimum version less than or equal to the installed version.
-            pipeline.QueryAddText("minimumVersionTheUpdateWillUpdate", pluginVersion, false, WsCompareType.LessThanOrEqualTo);
+            pipeline.QueryAddText("minimumVersionTheUpdateWillUpdate", pluginVersion, false, WsCompareType.WsCompareType_LessThanEqual);
             // Close the AND group.
             pipeline.QueryCloseGroup();
             // Submit the query to the server.

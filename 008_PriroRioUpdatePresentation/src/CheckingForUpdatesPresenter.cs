@@ -125,7 +125,7 @@ namespace PriroRio.UpdatePresentation
             }
             catch (Exception ex)
             {
-                parentPresenter.Exception = new UpdateServiceException(ErrorType.Generic, "Collecing system information failed", ex, true);
+                parentPresenter.Exception = new UpdateServiceException(ErrorType.Unknown, "Collecing system information failed", ex, true);
             }
 
             // Cancellation is only detected once the engine call has finished; setting Cancel
@@ -172,13 +172,13 @@ namespace PriroRio.UpdatePresentation
                 IUpdateStatistics stats = ObjectFactory.GetInstance<IUpdateStatistics>();
                 // The check is counted in statistics before the engine call, so a failed check is
                 // still logged.
-                stats.LogInitialCheckForUpdates(UpdateCheckInvokerType.UpdateService);
+                stats.LogInitialCheckForUpdates(UpdateCheckInvokerType.UI);
 
                 // A false return without an exception is also treated as a failure, using a
                 // generic error that is marked fatal.
                 if (!engine.CheckForUpdates())
                 {
-                    parentPresenter.Exception = new UpdateServiceException(ErrorType.Generic, "Checking for updates failed", true);
+                    parentPresenter.Exception = new UpdateServiceException(ErrorType.Unknown, "Checking for updates failed", true);
                 }
             }
             catch (UpdateServiceException ex)
@@ -187,7 +187,7 @@ namespace PriroRio.UpdatePresentation
             }
             catch (Exception ex)
             {
-                parentPresenter.Exception = new UpdateServiceException(ErrorType.Generic, "Checking for updates failed", ex, true);
+                parentPresenter.Exception = new UpdateServiceException(ErrorType.Unknown, "Checking for updates failed", ex, true);
             }
 
             if (((BackgroundWorker)sender).CancellationPending)
@@ -230,7 +230,7 @@ namespace PriroRio.UpdatePresentation
             }
             catch (Exception ex)
             {
-                parentPresenter.Exception = new UpdateServiceException(ErrorType.Generic, "Evaluating updates failed", ex, true);
+                parentPresenter.Exception = new UpdateServiceException(ErrorType.Unknown, "Evaluating updates failed", ex, true);
             }
         }
 

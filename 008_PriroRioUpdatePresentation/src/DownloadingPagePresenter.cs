@@ -70,7 +70,7 @@ namespace PriroRio.UpdatePresentation
                     // follows.
                     if (info.CurrentSize < info.CurrentSizeLeft)
                     {
-                        parentPresenter.Exception = new UpdateServiceException(ErrorType.Download, "Invalid download size.", true); // fatal - lets not retry
+                        parentPresenter.Exception = new UpdateServiceException(ErrorType.DownloadError, "Invalid download size.", true); // fatal - lets not retry
                         parentPresenter.ChangePage(typeof(IErrorPageView), false);
                         return;
                     }
@@ -182,7 +182,7 @@ namespace PriroRio.UpdatePresentation
                     // raises retries to 1, so the next attempt waits 10 seconds. The third failure
                     // raises it to 3, which turns on forced statistics logging for the last
                     // attempt. A fourth failure goes to the error page.
-                    if (parentPresenter.Exception.GetErrorType == ErrorType.Download &&
+                    if (parentPresenter.Exception.GetErrorType == ErrorType.DownloadError &&
                         !parentPresenter.Exception.Fatal && retries < MaxRetries)
                     {
                         // Retry
@@ -239,7 +239,7 @@ namespace PriroRio.UpdatePresentation
                 {
                     // The engine decides whether this error is fatal, which controls whether the
                     // completion handler retries.
-                    parentPresenter.Exception = new UpdateServiceException(ErrorType.Download, "Downloading errored", engine.IsErrorDownloadingFatal());
+                    parentPresenter.Exception = new UpdateServiceException(ErrorType.DownloadError, "Downloading errored", engine.IsErrorDownloadingFatal());
                 }
 
                 if (worker.CancellationPending)
@@ -256,7 +256,7 @@ namespace PriroRio.UpdatePresentation
             }
             catch (Exception ex)
             {
-                parentPresenter.Exception = new UpdateServiceException(ErrorType.Download, "MonitorDownload failed", ex, true);
+                parentPresenter.Exception = new UpdateServiceException(ErrorType.DownloadError, "MonitorDownload failed", ex, true);
             }
         }
         #endregion

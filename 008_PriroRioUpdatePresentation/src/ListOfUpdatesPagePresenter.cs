@@ -113,7 +113,7 @@ namespace PriroRio.UpdatePresentation
                             // not-found warning; one with a real date gets the expired warning
                             // showing that date. Any status other than Valid or NotFound adds
                             // nothing.
-                            case SerialNumberSSPStatus.Valid:
+                            case SerialNumberSSPStatus.Active:
                                 if (sn.SspExpires == DateTime.MinValue)
                                 {
                                     updateView.AddSspNotFoundWarningToUpdate(u);

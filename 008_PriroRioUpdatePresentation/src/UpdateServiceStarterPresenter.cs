@@ -21,7 +21,7 @@ namespace PriroRio.UpdatePresentation
       
     public UpdateServiceStarterPresenter()
     {
-      StructureMapConfiguration.ScanAssemblies().IncludeAssemblyContainingType<IUpdateEngine>();
+      ObjectFactory.Configure(x => x.Scan(s => s.AssemblyContainingType<IUpdateEngine>()));
     }
 
     #region IUpdateServiceStarterPresenter Members
@@ -62,7 +62,7 @@ namespace PriroRio.UpdatePresentation
       {
         if (configuration.IsEnabled())
         {
-          CheckSilently(UpdateCheckInvokerType.Manual);
+          CheckSilently(UpdateCheckInvokerType.Background);
           return;
         }
       }
@@ -158,11 +158,11 @@ namespace PriroRio.UpdatePresentation
     {
       IUpdateOptions uo = ObjectFactory.GetInstance<IUpdateOptions>();
 
-      uo.ScheduleDay = System.DateTime.Now.DayOfWeek;
+      uo.ScheduleDay = (OptionsScheduleDays)System.DateTime.Now.DayOfWeek;
       uo.ScheduleHour = System.DateTime.Now.Hour;
       uo.ScheduledChecking = true;
       uo.ToastWarningUpdates = true;
-      uo.UpdateSelection = OptionsUpdateSelection.ShowCriticalUpdates;
+      uo.UpdateSelection = OptionsUpdateSelection.Critical;
       IBackgroundChecker backgroundChecker = ObjectFactory.GetInstance<IBackgroundChecker>();
       backgroundChecker.ScheduleBackgroundChecking(true, uo.ScheduleDay, uo.ScheduleHour);
     }
@@ -180,7 +180,7 @@ namespace PriroRio.UpdatePresentation
             m_usView.DisplayNewConfigureSuccessMessage();
           }
           if (line.IsNewInstallConfigure)
-            CheckSilently(UpdateCheckInvokerType.Confinstaller);
+            CheckSilently(UpdateCheckInvokerType.Installer);
         }
         catch
         {
@@ -228,7 +228,7 @@ namespace PriroRio.UpdatePresentation
             registry.SetRegistryKey(false, RegistryUtils.USRegKeys.RunKey, UpdateConstants.UpdateServicePipelineName, UpdateConstants.UpdateServiceExe + line.GetNewInstallCommands);
           }
           else
-            CheckSilently(UpdateCheckInvokerType.Confinstaller);
+            CheckSilently(UpdateCheckInvokerType.Installer);
         }
         return true;
       }
@@ -276,8 +276,8 @@ namespace PriroRio.UpdatePresentation
         {
           UpdateBase u = updateEngine.GetUpdate(i);
           bool critical = u.Critical;
-          if ((critical && options.UpdateSelection == OptionsUpdateSelection.ShowCriticalUpdates ||
-            options.UpdateSelection == OptionsUpdateSelection.ShowCriticalAndRecommendedUpdates ) &&
+          if ((critical && options.UpdateSelection == OptionsUpdateSelection.Critical ||
+            options.UpdateSelection == OptionsUpdateSelection.All ) &&
             (options.ToastWarningUpdates || u.WarningMessages.Count == 0) &&
             false == u.Toasted &&
             false == u.Displayed)

@@ -58,7 +58,7 @@ namespace PriroRio.UpdateEngine
                 }
                 catch(Exception exc)
                 {
-                    throw new UpdateServiceException(ErrorType.Engine, "Error parsing plugin information", exc, true);
+                    throw new UpdateServiceException(ErrorType.CheckingForUpdatesError, "Error parsing plugin information", exc, true);
                 }
             }
         }
@@ -105,8 +105,8 @@ namespace PriroRio.UpdateEngine
         {
             m_installConditions = new List<UpdateInfoInstallCondition>();
             m_unsupportedHardware = new List<UpdateInfoHardware>();
-            m_licensedProducts = new List<LicensedProduct>();
-            m_warningMessages = new List<WarningMessage>();
+            licensedProducts = new List<LicensedProduct>();
+            warningMessages = new List<WarningMessage>();
             m_languages = new List<string>();
             m_installerParts = new List<UpdateInstallerPart>();
         }
@@ -115,29 +115,29 @@ namespace PriroRio.UpdateEngine
         {
             switch(field)
             {
-                case AllUpdateFields.UPDATEFIELD_ID:
+                case AllUpdateFields.Id:
                     return Id;
-                case AllUpdateFields.UPDATEFIELD_NAME:
+                case AllUpdateFields.Name:
                     return Name;
-                case AllUpdateFields.UPDATEFIELD_DISPLAY_VERSION:
+                case AllUpdateFields.DisplayVersion:
                     return DisplayVersion;
-                case AllUpdateFields.UPDATEFIELD_DESCRIPTION:
+                case AllUpdateFields.Description:
                     return Description;
-                case AllUpdateFields.UPDATEFIELD_PLUGIN_TYPE:
+                case AllUpdateFields.PluginType:
                     return PluginType;
-                case AllUpdateFields.UPDATEFIELD_CRITICAL:
+                case AllUpdateFields.Critical:
                     return Critical;
-                case AllUpdateFields.UPDATEFIELD_DOWNLOAD_SIZE:
+                case AllUpdateFields.Size:
                     return Size;
-                case AllUpdateFields.UPDATEFIELD_GATING:
+                case AllUpdateFields.GatingDays:
                     return GatingDays;
-                case AllUpdateFields.UPDATEFIELD_SSP_REQUIRED:
+                case AllUpdateFields.SSPRequired:
                     return SspRequired;
-                case AllUpdateFields.UPDATEFIELD_SOFTWARE_TYPE:
+                case AllUpdateFields.SoftwareType:
                     return SoftwareType;
-                case AllUpdateFields.UPDATEFIELD_ACTIVATION_REQUIRED:
+                case AllUpdateFields.ActivationRequired:
                     return ActivationRequired;
-                case AllUpdateFields.UPDATEFIELD_PATCH:
+                case AllUpdateFields.Patch:
                     return Patch;
                 default:
                     throw new Exception("Unknown field");
@@ -342,7 +342,7 @@ namespace PriroRio.UpdateEngine
                     return true;
                 Random numberGenerator = new Random();
                 IUpdateOptions options = ObjectFactory.GetInstance<IUpdateOptions>();
-                if (options.ScheduleDay == OptionsScheduleDays.Latest)
+                if (options.ScheduleDay == OptionsScheduleDays.EveryDay)
                 {
                     DateTime offsetDate = this.goLive.AddDays(numberGenerator.Next(m_gatingDays));
                     return offsetDate < serverTime;
@@ -412,25 +412,25 @@ namespace PriroRio.UpdateEngine
             switch(text)
             {
                 case "apiCodeLib":
-                    return UpdateSoftwareType.Engine;
+                    return UpdateSoftwareType.API;
                 case "applicationSoftware":
                     return UpdateSoftwareType.Application;
                 case "module":
                     return UpdateSoftwareType.Module;
                 case "addon":
-                    return UpdateSoftwareType.Addon;
+                    return UpdateSoftwareType.Toolkit;
                 case "hardwareDriver":
-                    return UpdateSoftwareType.HardwareDriver;
+                    return UpdateSoftwareType.Driver;
                 case "firmware":
                     return UpdateSoftwareType.Firmware;
                 case "swutility":
-                    return UpdateSoftwareType.SoftwareUtility;
+                    return UpdateSoftwareType.Utility;
                 case "runtime":
-                    return UpdateSoftwareType.Runtime;
+                    return UpdateSoftwareType.RunTime;
                 case "Other":
-                    return UpdateSoftwareType.Undefined;
+                    return UpdateSoftwareType.Other;
                 case "dataserver":
-                    return UpdateSoftwareType.Undefined;
+                    return UpdateSoftwareType.Other;
                 default:
                     throw new ArgumentException("Type not found");
             }

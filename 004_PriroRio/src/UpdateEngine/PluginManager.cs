@@ -80,7 +80,7 @@ namespace PriroRio.UpdateEngine
                 }
             }
 
-            throw new UpdateServiceException(ErrorType.Service, "Unable to find correct type in plugin", false);
+            throw new UpdateServiceException(ErrorType.ConfigError, "Unable to find correct type in plugin", false);
         }
 
         private static bool IsPluginType(System.Reflection.Assembly assembly)

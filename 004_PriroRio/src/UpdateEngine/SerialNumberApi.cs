@@ -292,7 +292,7 @@ namespace PriroRio.UpdateEngine
                 this.CheckResult(WsSnGetSSPStatus(this.m_pipelineSessionHandle, serialNumber, out sspStatus));
                 if (sspStatus)
                 {
-                    return SerialNumberSSPStatus.Valid;
+                    return SerialNumberSSPStatus.Active;
                 }
                 else
                 {
@@ -306,14 +306,14 @@ namespace PriroRio.UpdateEngine
                     }
                     else
                     {
-                        return SerialNumberSSPStatus.NotAvailable;
+                        return SerialNumberSSPStatus.NotActive;
                     }
                 }
             }
             catch (System.Exception ex)
             {
                 m_logger.LogError("SerialNumberAPI:GetSerialNumberSSPStatus", "Failed to get the SSP status", ex);
-                return SerialNumberSSPStatus.NotAvailable;
+                return SerialNumberSSPStatus.NotActive;
             }
         }
 
@@ -488,12 +488,12 @@ namespace PriroRio.UpdateEngine
             switch (returnCode)
             {
                 // No error, the API has finished the update
-                case SerialNumberReturnCode.NoError:
-                case SerialNumberReturnCode.QueryComplete:
+                case SerialNumberReturnCode.Success:
+                case SerialNumberReturnCode.RequestInactive:
                     return true;
 
                 // The API is not done yet, return not done
-                case SerialNumberReturnCode.QueryInProgress:
+                case SerialNumberReturnCode.RequestActive:
                     return false;
 
                 // Any other error, report it, and return not done

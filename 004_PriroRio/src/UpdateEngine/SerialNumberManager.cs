@@ -93,7 +93,7 @@ namespace PriroRio.UpdateEngine
         /// <returns></returns>
         public bool IsSerialNumberCheckInProgress()
         {
-            return (this.m_queryStatus == SerialNumberUpdateStatus.SerialNumberUpdateThreadRunning);
+            return (this.m_queryStatus == SerialNumberUpdateStatus.Checking);
         }
 
         /// <summary>
@@ -134,7 +134,7 @@ namespace PriroRio.UpdateEngine
                     }
 
                     // Not a later expire time.  So is this one valid, and the last one not
-                    if (sn.Ssp != SerialNumberSSPStatus.Valid && loopSn.Ssp == SerialNumberSSPStatus.Valid)
+                    if (sn.Ssp != SerialNumberSSPStatus.Active && loopSn.Ssp == SerialNumberSSPStatus.Active)
                     {
                         sn = loopSn;
                     }
@@ -150,7 +150,7 @@ namespace PriroRio.UpdateEngine
             if (sn == null)
             {
                 sn = new SerialNumber(String.Empty, String.Empty);
-                sn.Ssp = SerialNumberSSPStatus.NotAvailable;
+                sn.Ssp = SerialNumberSSPStatus.NotActive;
                 sn.SspExpires = DateTime.MinValue;
             }
 
@@ -170,7 +170,7 @@ namespace PriroRio.UpdateEngine
                 // Find the serial number that matches both the product ID and the version information
                 if (loopSn.IsSerialNumberForProduct(update, true))
                 {
-                    return (loopSn.Ssp == SerialNumberSSPStatus.Valid);
+                    return (loopSn.Ssp == SerialNumberSSPStatus.Active);
                 }
             }
             return false;
@@ -195,9 +195,9 @@ namespace PriroRio.UpdateEngine
                 {
                     case SerialNumberSSPStatus.Expired:
                         return update.GoLive < sn.SspExpires;
-                    case SerialNumberSSPStatus.Valid:
+                    case SerialNumberSSPStatus.Active:
                         return true;
-                    case SerialNumberSSPStatus.NotAvailable:
+                    case SerialNumberSSPStatus.NotActive:
                     default:
                         return false;
                 }
@@ -272,14 +272,14 @@ namespace PriroRio.UpdateEngine
 
                 // Update the status and spawn the thread to check to see if the
                 // cache is updated.
-                this.m_queryStatus = SerialNumberUpdateStatus.SerialNumberUpdateThreadRunning;
+                this.m_queryStatus = SerialNumberUpdateStatus.Checking;
                 ThreadStart threadStart = new ThreadStart(this.UpdateLoop);
                 Thread thread = new Thread(threadStart);
                 thread.Start();
             }
             catch (System.Exception ex)
             {
-                this.m_queryStatus = SerialNumberUpdateStatus.SerialNumberUpdateFailed;
+                this.m_queryStatus = SerialNumberUpdateStatus.Failed;
                 if (m_Logger.IsErrorReportingEnabled)
                 {
                     m_Logger.LogError("SerialNumberManager:UpdateFromWeb", "Error updating the serial number cache", ex);
@@ -302,7 +302,7 @@ namespace PriroRio.UpdateEngine
                     Thread.Sleep(this.m_cacheUpdateCheckInterval);
                 }
                 this.UpdateFromPipelineCache();
-                this.m_queryStatus = SerialNumberUpdateStatus.SerialNumberUpdateSuccessful;
+                this.m_queryStatus = SerialNumberUpdateStatus.Success;
             }
             catch (System.Exception ex)
             {

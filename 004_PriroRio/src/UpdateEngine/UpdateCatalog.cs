@@ -69,7 +69,7 @@ namespace PriroRio.UpdateEngine
             catch (Exception ex)
             {
                 // Wrap the exception.
-                throw new UpdateServiceException(ErrorType.Serialization, "Error parsing catalog", ex, true);
+                throw new UpdateServiceException(ErrorType.CheckingForUpdatesError, "Error parsing catalog", ex, true);
             }
         }
         #endregion

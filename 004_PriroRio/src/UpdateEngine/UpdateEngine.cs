@@ -445,7 +445,7 @@ namespace PriroRio.UpdateEngine
         {
             if (m_Plugins.Plugins.Count == 0)
             {
-                throw new UpdateServiceException(ErrorType.NoPlugins, "No plugins configured for installing", true);
+                throw new UpdateServiceException(ErrorType.InstallError, "No plugins configured for installing", true);
             }
             else
             {
@@ -526,7 +526,7 @@ namespace PriroRio.UpdateEngine
             {
                 if (!m_Plugins.LoadPlugins())
                 {
-                    throw new UpdateServiceException(ErrorType.PluginLoading, "Error loading plugins", true);
+                    throw new UpdateServiceException(ErrorType.ConfigError, "Error loading plugins", true);
                 }
             }
 

@@ -1,0 +1,9 @@
+using StructureMap;
+
+namespace PriroRio.UpdatePresentation
+{
+  [PluginFamily("Default")]
+  public interface ICheckingForUpdatesPagePresenter : IPagePresenter
+  {
+  }
+}

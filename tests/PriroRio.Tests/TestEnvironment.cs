@@ -1,0 +1,73 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using PriroRio.Common;
+using StructureMap;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace PriroRio.Tests
+{
+    /// <summary>
+    /// Registers the build output into a fresh data folder, as a user does with the registration
+    /// stand-in, and sets StructureMap up over the product assemblies, as the programs do.
+    /// </summary>
+    public static class TestEnvironment
+    {
+        public static string Build { get; private set; }
+        public static string Data { get; private set; }
+        public static readonly IRegistryUtils Registry = new RegistryUtils();
+
+        static TestEnvironment()
+        {
+            string dir = AppDomain.CurrentDomain.BaseDirectory;
+            while (!File.Exists(Path.Combine(dir, "PriroRio.snk")))
+                dir = Path.GetDirectoryName(dir);
+            Build = Path.Combine(dir, "build");
+            Data = Path.Combine(Path.GetTempPath(), "PriroRioTests-" + Guid.NewGuid().ToString("N"));
+
+            Assert.Equal(0, RunMono("Registration.exe", "\"" + Data + "\""));
+            Registry.SetRegistryKey(false, "FileReporting", false);
+            Registry.SetRegistryKey(false, "PipelineReporting", false);
+
+            ObjectFactory.Initialize(x => x.Scan(s =>
+            {
+                s.AssemblyContainingType<UpdateConstants>();
+                s.AssemblyContainingType<IUpdateEngine>();
+            }));
+        }
+
+        public static void Init() { }
+
+        /// <summary>Runs a program of the build folder under Mono and waits for it.</summary>
+        public static int RunMono(string exe, string arguments)
+        {
+            ProcessStartInfo info = new ProcessStartInfo("mono", "\"" + Path.Combine(Build, exe) + "\" " + arguments);
+            info.UseShellExecute = false;
+            using (Process process = Process.Start(info))
+            {
+                process.WaitForExit();
+                return process.ExitCode;
+            }
+        }
+
+        /// <summary>Points the config file setting at a new, empty file.</summary>
+        public static string UseFreshConfig()
+        {
+            string file = Path.Combine(Data, Guid.NewGuid().ToString("N") + ".ini");
+            Registry.SetRegistryKey(false, "ConfigFile", file);
+            return file;
+        }
+
+        /// <summary>Writes an executable shell script into the data folder.</summary>
+        public static string WriteScript(string name, string body)
+        {
+            string path = Path.Combine(Data, name);
+            Directory.CreateDirectory(Data);
+            File.WriteAllText(path, "#!/bin/sh\n" + body + "\n");
+            Process.Start("chmod", "+x \"" + path + "\"").WaitForExit();
+            return path;
+        }
+    }
+}
