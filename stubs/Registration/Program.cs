@@ -4,11 +4,13 @@
  *
  *   mono build/Registration.exe [dataFolder]
  *
- * The data folder (default: build/data) holds the installer cache, the config file, the toast
- * folder and the report file.
+ * The data folder (default: build/data) holds the installer cache, the launch-condition evaluator,
+ * the config file, the toast folder and the report file. The update plug-ins of the build are
+ * registered with the version of their assembly.
  */
 using System;
 using System.IO;
+using System.Reflection;
 using PriroRio.Common;
 
 namespace Registration
@@ -25,8 +27,18 @@ namespace Registration
             registry.SetRegistryKey(true, "Path", build);
             registry.SetRegistryKey(true, "ToasterExe", Path.Combine(build, "PriroRio.ToasterManaged.exe"));
             registry.SetRegistryKey(true, "InstallerCacheDir", Path.Combine(data, "InstallerCache"));
+            registry.SetRegistryKey(true, "LaunchConditionsDir", Path.Combine(data, "LaunchConditions"));
+            registry.SetRegistryKey(true, "LaunchConditionsVersion", "1.0");
+            foreach (string plugin in new[] { "PriroRio.UpdatePluginLaunchConditions", "PriroRio.UpdatePluginMSI" })
+            {
+                string file = Path.Combine(build, plugin + ".dll");
+                RegistryUtils.USRegKeys plugins = RegistryUtils.USRegKeys.Plugins;
+                registry.SetRegistrySubKey(true, plugins, plugin, "Version", AssemblyName.GetAssemblyName(file).Version.ToString());
+                registry.SetRegistrySubKey(true, plugins, plugin, "Path", file);
+            }
 
             // For the current user.
+            registry.SetRegistryKey(false, "LaunchConditionsDir", Path.Combine(data, "LaunchConditions"));
             registry.SetRegistryKey(false, "ConfigFile", Path.Combine(data, "config.ini"));
             registry.SetRegistryKey(false, "ToastDir", Path.Combine(data, "Toast"));
             registry.SetRegistryKey(false, "ReportFilePath", Path.Combine(data, "UpdateServiceReport.log"));
