@@ -27,6 +27,7 @@ namespace Registration
             registry.SetRegistryKey(true, "Path", build);
             registry.SetRegistryKey(true, "ToasterExe", Path.Combine(build, "PriroRio.ToasterManaged.exe"));
             registry.SetRegistryKey(true, "InstallerCacheDir", Path.Combine(data, "InstallerCache"));
+            registry.SetRegistryKey(true, RegistryUtils.USRegKeys.MetaSuiteKey, "SetupExePath", Path.Combine(build, "MetaSuite.exe"));
             registry.SetRegistryKey(true, "LaunchConditionsDir", Path.Combine(data, "LaunchConditions"));
             registry.SetRegistryKey(true, "LaunchConditionsVersion", "1.0");
             foreach (string plugin in new[] { "PriroRio.UpdatePluginLaunchConditions", "PriroRio.UpdatePluginMSI" })

@@ -22,7 +22,8 @@ namespace PriroRio.Tests
             }
             finally
             {
-                TestEnvironment.Registry.SetRegistryKey(false, "FileReporting", false);
+                TestEnvironment.Registry.SetRegistryKey(false, "ReportFilePath", TestEnvironment.ReportFile);
+                TestEnvironment.Registry.SetRegistryKey(false, "FileReporting", true);
             }
             return file;
         }

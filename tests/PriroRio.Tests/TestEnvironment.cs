@@ -28,7 +28,7 @@ namespace PriroRio.Tests
             Data = Path.Combine(Path.GetTempPath(), "PriroRioTests-" + Guid.NewGuid().ToString("N"));
 
             Assert.Equal(0, RunMono("Registration.exe", "\"" + Data + "\""));
-            Registry.SetRegistryKey(false, "FileReporting", false);
+            Registry.SetRegistryKey(false, "FileReporting", true);
             Registry.SetRegistryKey(false, "PipelineReporting", false);
 
             ObjectFactory.Initialize(x => x.Scan(s =>
@@ -57,6 +57,22 @@ namespace PriroRio.Tests
         {
             string file = Path.Combine(Data, Guid.NewGuid().ToString("N") + ".ini");
             Registry.SetRegistryKey(false, "ConfigFile", file);
+            return file;
+        }
+
+        /// <summary>The report file the programs' report writes to.</summary>
+        public static string ReportFile
+        {
+            get { return Path.Combine(Data, "UpdateServiceReport.log"); }
+        }
+
+        /// <summary>Points the installed-products stand-in at a new file with these lines.</summary>
+        public static string InstalledProducts(params string[] lines)
+        {
+            string file = Path.Combine(Data, "products-" + Guid.NewGuid().ToString("N") + ".txt");
+            Directory.CreateDirectory(Data);
+            File.WriteAllLines(file, lines);
+            Environment.SetEnvironmentVariable("PRIRORIO_INSTALLED_PRODUCTS", file);
             return file;
         }
 

@@ -55,6 +55,7 @@ namespace PriroRio.UpdateEngine
                 {
                     m_plugin = value;
                     m_pluginPos = m_plugin.ParseXml(m_pluginXml, new UpdateFieldDelegate(GetUpdateData));
+                    downloaded = m_plugin.IsDownloaded(m_pluginPos);
                 }
                 catch(Exception exc)
                 {

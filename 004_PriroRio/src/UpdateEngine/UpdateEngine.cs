@@ -269,6 +269,7 @@ namespace PriroRio.UpdateEngine
             final.CurrentSize = state.CurrentSize;
             final.CurrentSizeLeft = state.CurrentSizeLeft;
             final.CurrentTime = state.CurrentTime;
+            final.Uncompressing = state.Uncompressing;
 
             foreach (IUpdatePlugin plugin in AllPlugins())
             {
