@@ -16,8 +16,13 @@ namespace PriroRio.Common
             this.launcher = launcher;
         }
 
+        /// <summary>
+        /// On Unix the desktop's opener is xdg-open; on Windows the shell opens the URL itself.
+        /// </summary>
         public bool LaunchUrl(string url)
         {
+            if (Environment.OSVersion.Platform == PlatformID.Unix)
+                return launcher.Launch("xdg-open", "\"" + url + "\"", false) != -1;
             return launcher.Launch(url, String.Empty, false) != -1;
         }
     }

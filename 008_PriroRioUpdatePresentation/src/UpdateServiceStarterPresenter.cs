@@ -54,6 +54,8 @@ namespace PriroRio.UpdatePresentation
         return;
       if (HandleCommandLineDisablingCache(line))
         return;
+      if (ChangePage(line))
+        return;
       if (HandleSSCECommandLine(line))
         return;
 
@@ -295,6 +297,7 @@ namespace PriroRio.UpdatePresentation
     {
       try
       {
+        StartIpcServer();
         m_usView.RunMainWindow(GetPageType(line.Page), ShouldLoadFromCache(line));
       }
       catch (Exception ex)
@@ -393,7 +396,7 @@ namespace PriroRio.UpdatePresentation
     private static IpcRemoteObject GetRemoteObject()
     {
       IpcChannel cc = new IpcChannel("UpdateServiceIpcClient");
-      ChannelServices.RegisterChannel(cc, true);
+      ChannelServices.RegisterChannel(cc, false);
       IpcRemoteObject ro = (IpcRemoteObject)Activator.GetObject(typeof(IpcRemoteObject), "ipc://UpdateServiceIpcServer/IpcRemoteObject");	
       return ro;
     }
@@ -403,7 +406,7 @@ namespace PriroRio.UpdatePresentation
       try
       {
         IpcChannel tc = new IpcChannel("UpdateServiceIpcServer");
-        ChannelServices.RegisterChannel(tc, true);
+        ChannelServices.RegisterChannel(tc, false);
         RemotingConfiguration.RegisterWellKnownServiceType(typeof(IpcRemoteObject), "IpcRemoteObject", WellKnownObjectMode.Singleton);
       }
       catch (Exception ex)

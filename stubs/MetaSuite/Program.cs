@@ -24,11 +24,7 @@ namespace MetaSuite
 
         static int Main(string[] args)
         {
-            string products = Environment.GetEnvironmentVariable("PRIRORIO_INSTALLED_PRODUCTS");
-            if (String.IsNullOrEmpty(products))
-                products = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "InstalledProducts.txt");
-            List<string> lines = new List<string>(File.Exists(products) ? File.ReadAllLines(products) : new string[0]);
-
+            List<string> lines = InstalledProducts.Read();
             XmlDocument suite = new XmlDocument();
             suite.Load(args[0]);
             int result = Success;
@@ -45,7 +41,7 @@ namespace MetaSuite
                         if (installs.Count == 0)
                             throw new InvalidDataException("No product to install in " + root.InnerText);
                         foreach (UpdateInfoUpdateProduct product in installs)
-                            Record(lines, product.Code, product.Version, name == null ? product.Code : name.InnerText);
+                            InstalledProducts.Record(lines, product.Code, product.Version, name == null ? product.Code : name.InnerText);
                     }
                 }
                 catch (Exception e)
@@ -54,15 +50,40 @@ namespace MetaSuite
                     result = Failure;
                 }
             }
-            File.WriteAllLines(products, lines.ToArray());
+            InstalledProducts.Write(lines);
             return result;
+        }
+    }
+
+    /// <summary>
+    /// The installed-products file of the MIFSystemUtility stand-in.
+    /// </summary>
+    public static class InstalledProducts
+    {
+        private static string FilePath
+        {
+            get
+            {
+                string products = Environment.GetEnvironmentVariable("PRIRORIO_INSTALLED_PRODUCTS");
+                return String.IsNullOrEmpty(products) ? Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "InstalledProducts.txt") : products;
+            }
+        }
+
+        public static List<string> Read()
+        {
+            return new List<string>(File.Exists(FilePath) ? File.ReadAllLines(FilePath) : new string[0]);
+        }
+
+        public static void Write(List<string> lines)
+        {
+            File.WriteAllLines(FilePath, lines.ToArray());
         }
 
         /// <summary>
         /// Sets the product's version, or adds the product:
         /// productCode | version | name | updateProductCode | updateProductVersion
         /// </summary>
-        static void Record(List<string> lines, string code, string version, string name)
+        public static void Record(List<string> lines, string code, string version, string name)
         {
             for (int i = 0; i < lines.Count; i++)
             {

@@ -13,6 +13,11 @@ namespace PriroRio.Tests
     /// </summary>
     public class LaunchConditionsCheckTests
     {
+        public LaunchConditionsCheckTests()
+        {
+            TestEnvironment.Init();
+        }
+
         private static byte[] EvaluatorZip()
         {
             using (MemoryStream stream = new MemoryStream())

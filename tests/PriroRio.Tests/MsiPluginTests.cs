@@ -24,6 +24,7 @@ namespace PriroRio.Tests
         public MsiPluginTests()
         {
             TestEnvironment.Init();
+            TestEnvironment.ClearInstallerCache();
             engine = ObjectFactory.GetInstance<IUpdateEngine>();
         }
 
@@ -36,6 +37,11 @@ namespace PriroRio.Tests
         }
 
         private string[] OfferedIds()
+        {
+            return OfferedIds(engine);
+        }
+
+        private static string[] OfferedIds(IUpdateEngine engine)
         {
             return Enumerable.Range(0, engine.GetUpdateCount()).Select(i => engine.GetUpdate(i).Id).OrderBy(id => id).ToArray();
         }
@@ -134,7 +140,7 @@ namespace PriroRio.Tests
                 Assert.True(engine.IsErrorDownloadingFatal());
                 string download = Path.Combine(Path.GetTempPath(), "Product A" + checksum + ".tmp");
                 Assert.Equal(checksum, FileUtils.GetMD5ChecksumForFile(download));
-                Assert.False(Directory.Exists(CacheLocation("Product A", "2.0")));
+                Assert.False(Directory.Exists(CacheLocation("Product A", "2.0")), "unpacked");
                 DownloadInformation progress = engine.GetDownloadInformation();
                 Assert.Equal("Product A", progress.CurrentName);
                 Assert.Equal((ulong)content.Length, progress.CurrentSize);
@@ -146,7 +152,7 @@ namespace PriroRio.Tests
                 Check(false);
                 DownloadAll();
                 Assert.True(engine.IsErrorDownloadingOrUncompressing());
-                Assert.False(File.Exists(Path.Combine(Path.GetTempPath(), "Product A0" + checksum.Substring(1) + ".tmp")));
+                Assert.False(File.Exists(Path.Combine(Path.GetTempPath(), "Product A0" + checksum.Substring(1) + ".tmp")), "kept");
             }
         }
 
@@ -205,8 +211,11 @@ namespace PriroRio.Tests
                 Assert.Equal(1, Check(false));
                 server.Answer(0);
 
+                // As a new start of the update service does.
+                TestEnvironment.ResetContainer();
+                IUpdateEngine engine = ObjectFactory.GetInstance<IUpdateEngine>();
                 Assert.True(engine.LoadCachedCatalogs(false));
-                Assert.Equal(new[] { "A-2.0" }, OfferedIds());
+                Assert.Equal(new[] { "A-2.0" }, OfferedIds(engine));
 
                 File.SetLastWriteTime(UpdateConstants.GetCatalogCacheFileName("MSI"), DateTime.Now.AddHours(-24));
                 Assert.False(engine.LoadCachedCatalogs(false));

@@ -31,10 +31,33 @@ namespace PriroRio.Tests
             Registry.SetRegistryKey(false, "FileReporting", true);
             Registry.SetRegistryKey(false, "PipelineReporting", false);
 
+            // The desktop's opener records what it is asked to open.
+            string bin = Path.Combine(Data, "bin");
+            Directory.CreateDirectory(bin);
+            WriteScript("bin/xdg-open", "echo \"$1\" >> '" + Opened + "'");
+            Environment.SetEnvironmentVariable("PATH", bin + ":" + Environment.GetEnvironmentVariable("PATH"));
+
+            ResetContainer();
+            // The switches the tests turn, as a fresh install has them.
+            UpdateConstants.InstallerCacheEnabled = true;
+            UpdateConstants.LocalAdminDisable = false;
+            Registry.SetRegistryKey(true, "AdminDisable", "False");
+        }
+
+        /// <summary>The pages the desktop's opener was asked to open, one a line.</summary>
+        public static string Opened
+        {
+            get { return Path.Combine(Data, "opened.txt"); }
+        }
+
+        /// <summary>Sets StructureMap up afresh over the product assemblies, as a program start does.</summary>
+        public static void ResetContainer()
+        {
             ObjectFactory.Initialize(x => x.Scan(s =>
             {
                 s.AssemblyContainingType<UpdateConstants>();
                 s.AssemblyContainingType<IUpdateEngine>();
+                s.AssemblyContainingType<PriroRio.UpdatePresentation.CommandLine>();
             }));
         }
 
@@ -50,6 +73,13 @@ namespace PriroRio.Tests
                 process.WaitForExit();
                 return process.ExitCode;
             }
+        }
+
+        /// <summary>Empties the installer cache, where updates are unpacked.</summary>
+        public static void ClearInstallerCache()
+        {
+            if (Directory.Exists(UpdateConstants.InstallerCacheDir))
+                Directory.Delete(UpdateConstants.InstallerCacheDir, true);
         }
 
         /// <summary>Points the config file setting at a new, empty file.</summary>

@@ -80,7 +80,7 @@ namespace PriroRio.Tests
                 "minimumVersionTheUpdateWillUpdate = " + minimumVersion + "\n" +
                 "<update>\n<productName>" + name + "</productName>\n<ID>" + id + "</ID>\n" +
                 "<displayVersion>" + version + "</displayVersion>\n<critical>" + critical.ToString().ToLower() + "</critical>\n" +
-                "<softwareType code=\"applicationSoftware\"/>\n<requiresSSP>false</requiresSSP>\n<downloadSize>1000</downloadSize>\n" +
+                "<softwareType code=\"applicationSoftware\"/>\n<requiresSSP>false</requiresSSP>\n<downloadSize>3145728</downloadSize>\n" +
                 "<description>" + name + " " + version + "</description>\n" + extraXml + "\n" +
                 "<plugin type=\"MSI\">\n<downloadUrl source=\"Url\">" + Url + file + "</downloadUrl>\n" +
                 "<downloadChecksum>" + checksum + "</downloadChecksum>\n<updateProductCode>" + productCode + "</updateProductCode>\n" +

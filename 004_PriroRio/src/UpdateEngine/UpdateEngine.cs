@@ -230,6 +230,7 @@ namespace PriroRio.UpdateEngine
                 {
                     // Reload the update file from disk so that if the download times out
                     // we still have something to go on
+                    plugin.ResetCatalog();
                     plugin.Catalog = File.ReadAllText(catalogFile);
 
                     // Load the updates to see if we really
