@@ -13,7 +13,8 @@ namespace PriroRio.Tests
     /// </summary>
     public sealed class UpdateServer : IDisposable
     {
-        private readonly Process http;
+        private readonly int port;
+        private Process http;
 
         public string Folder { get; private set; }
         public string Url { get; private set; }
@@ -27,9 +28,15 @@ namespace PriroRio.Tests
 
             TcpListener free = new TcpListener(IPAddress.Loopback, 0);
             free.Start();
-            int port = ((IPEndPoint)free.LocalEndpoint).Port;
+            port = ((IPEndPoint)free.LocalEndpoint).Port;
             free.Stop();
             Url = "http://127.0.0.1:" + port + "/";
+            StartHttp();
+        }
+
+        /// <summary>Starts the local HTTP server and waits until it answers.</summary>
+        public void StartHttp()
+        {
             ProcessStartInfo info = new ProcessStartInfo("python3", "-m http.server --bind 127.0.0.1 " + port + " --directory \"" + Folder + "\"");
             info.UseShellExecute = false;
             info.RedirectStandardError = true;
@@ -49,10 +56,18 @@ namespace PriroRio.Tests
             }
         }
 
-        public void Dispose()
+        public void StopHttp()
         {
             if (!http.HasExited)
+            {
                 http.Kill();
+                http.WaitForExit();
+            }
+        }
+
+        public void Dispose()
+        {
+            StopHttp();
             Environment.SetEnvironmentVariable("PRIRORIO_UPDATE_SERVER_DATA", null);
         }
 

@@ -196,6 +196,35 @@ namespace PriroRio.Tests
         }
 
         [Fact]
+        public void DownloadRetriesAfterAnErrorThatIsNotFatal()
+        {
+            byte[] zip;
+            using (MemoryStream stream = new MemoryStream())
+            {
+                using (System.IO.Compression.ZipArchive archive = new System.IO.Compression.ZipArchive(stream, System.IO.Compression.ZipArchiveMode.Create, true))
+                    archive.CreateEntry("nidist.id");
+                zip = stream.ToArray();
+            }
+            string checksum = server.Put("b.zip", zip);
+            server.Answer(0, server.Record("B-2.0", "Product B", ProductB, "2.0", "0.5", "b.zip", checksum));
+            string download = Path.Combine(Path.GetTempPath(), "Product B" + checksum + ".tmp");
+            File.Delete(download);
+            using (WizardDriver wizard = WizardDriver.Start("-page", "checking"))
+            {
+                ListView list = UpdatesList(wizard);
+                server.StopHttp();
+                WizardDriver.On(list, () => list.Items[0].Checked = true);
+                wizard.Click("installButton");
+                wizard.Page<DownloadingPageView>();
+                // The server cannot be reached: the presenter retries after 10 seconds, when it can.
+                System.Threading.Thread.Sleep(3000);
+                server.StartHttp();
+                Assert.Contains("could not be downloaded", WizardDriver.Texts(wizard.Page<ErrorPageView>()));
+                Assert.Equal(checksum, FileUtils.GetMD5ChecksumForFile(download));
+            }
+        }
+
+        [Fact]
         public void HelpOptionsBackAndCancelFromThePagesThatEnableThem()
         {
             File.Delete(TestEnvironment.Opened);
