@@ -90,7 +90,7 @@ namespace PriroRio.Common
 
             // Generate a signing key.
             CspParameters cp = new CspParameters();
-            cp.KeyContainerName = "XML_DSIG_RSA_KEY_NITOAST";
+            cp.KeyContainerName = "XML_DSIG_RSA_KEY_ALLATRO";
             RSACryptoServiceProvider key = new RSACryptoServiceProvider(cp);
 
             // Create a SignedXml object.

@@ -27,6 +27,7 @@ namespace Registration
             registry.SetRegistryKey(true, "Path", build);
             registry.SetRegistryKey(true, "UpdateServiceExe", Path.Combine(build, "PriroRio.UpdatePresentation.exe"));
             registry.SetRegistryKey(true, "UpdateUpdaterExe", Path.Combine(build, "SelfUpdater.exe"));
+            registry.SetRegistryKey(true, "BGServiceExe", Path.Combine(build, "TaskRunner.exe"));
             registry.SetRegistryKey(true, "ToasterExe", Path.Combine(build, "PriroRio.ToasterManaged.exe"));
             registry.SetRegistryKey(true, "InstallerCacheDir", Path.Combine(data, "InstallerCache"));
             registry.SetRegistryKey(true, RegistryUtils.USRegKeys.MetaSuiteKey, "SetupExePath", Path.Combine(build, "MetaSuite.exe"));

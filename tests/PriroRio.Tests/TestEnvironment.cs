@@ -42,6 +42,8 @@ namespace PriroRio.Tests
             UpdateConstants.InstallerCacheEnabled = true;
             UpdateConstants.LocalAdminDisable = false;
             Registry.SetRegistryKey(true, "AdminDisable", "False");
+            // No background runner, unless a test starts it: it would run the toaster for every toast.
+            Registry.SetRegistryKey(true, "BGServiceExe", "/bin/true");
         }
 
         /// <summary>The pages the desktop's opener was asked to open, one a line.</summary>

@@ -39,16 +39,27 @@ namespace PriroRio.Tests
         }
 
         public WizardDriver(bool singleInstance, params string[] args)
+            : this(Starter(singleInstance, args))
+        {
+        }
+
+        private static Action Starter(bool singleInstance, string[] args)
         {
             TestEnvironment.Init();
             TestEnvironment.ResetContainer();
             ICommandLine line = new CommandLine();
             line.Parse(args);
+            return () => ObjectFactory.GetInstance<IUpdateServiceStarterView>().StartUpdateService(line, singleInstance);
+        }
+
+        /// <summary>Runs a program's windows on the UI thread.</summary>
+        public WizardDriver(Action program)
+        {
             work.Add(() =>
             {
                 try
                 {
-                    ObjectFactory.GetInstance<IUpdateServiceStarterView>().StartUpdateService(line, singleInstance);
+                    program();
                 }
                 catch (Exception e)
                 {
@@ -82,7 +93,7 @@ namespace PriroRio.Tests
             Assert.Null(failure);
         }
 
-        private static T Until<T>(Func<T> probe, string what) where T : class
+        public static T Until<T>(Func<T> probe, string what) where T : class
         {
             for (int i = 0; i < 600; i++)
             {
@@ -95,7 +106,7 @@ namespace PriroRio.Tests
             return null;
         }
 
-        private static Form[] OpenForms()
+        public static Form[] OpenForms()
         {
             return new ArrayList(Application.OpenForms).Cast<Form>().ToArray();
         }
@@ -149,9 +160,14 @@ namespace PriroRio.Tests
                 MethodInfo onClicked = typeof(LinkLabel).GetMethod("OnLinkClicked", BindingFlags.NonPublic | BindingFlags.Instance);
                 control.BeginInvoke((Action)(() => onClicked.Invoke(link, new object[] { new LinkLabelLinkClickedEventArgs(link.Links[0]) })));
             }
-            else
+            else if (control is Button)
             {
                 control.BeginInvoke((Action)(() => ((Button)control).PerformClick()));
+            }
+            else
+            {
+                MethodInfo onClick = typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance);
+                control.BeginInvoke((Action)(() => onClick.Invoke(control, new object[] { EventArgs.Empty })));
             }
         }
 
