@@ -14,11 +14,7 @@
  * parentheses. An empty condition gives MSICONDITION_NONE, a malformed one MSICONDITION_ERROR.
  */
 #define _GNU_SOURCE
-#include <ctype.h>
-#include <dlfcn.h>
-#include <stdio.h>
-#include <stdlib.h>
-#include <string.h>
+#include "StubData.h"
 
 enum { MSICONDITION_FALSE, MSICONDITION_TRUE, MSICONDITION_NONE, MSICONDITION_ERROR };
 enum { FIELD_CODE, FIELD_VERSION, FIELD_NAME, FIELD_UPDATE_CODE, FIELD_UPDATE_VERSION, FIELDS };
@@ -29,32 +25,6 @@ static char *propertyNames[256], *propertyValues[256];
 static int propertyCount;
 static int packageOpen;
 static char errorMessage[512], errorDetails[512];
-
-static char *trim(char *s)
-{
-    while (isspace((unsigned char)*s))
-        s++;
-    char *end = s + strlen(s);
-    while (end > s && isspace((unsigned char)end[-1]))
-        *--end = '\0';
-    return s;
-}
-
-static const char *data_path(void)
-{
-    static char path[4096];
-    const char *set = getenv("PRIRORIO_INSTALLED_PRODUCTS");
-    if (set && *set)
-        return set;
-    Dl_info info;
-    if (!dladdr((void *)data_path, &info) || !info.dli_fname)
-        return "InstalledProducts.txt";
-    snprintf(path, sizeof path, "%s", info.dli_fname);
-    char *slash = strrchr(path, '/');
-    size_t folder = slash ? (size_t)(slash + 1 - path) : 0;
-    snprintf(path + folder, sizeof path - folder, "InstalledProducts.txt");
-    return path;
-}
 
 static void set_error(const char *message, const char *details)
 {
@@ -73,9 +43,10 @@ static void load(void)
     }
     productCount = propertyCount = 0;
 
-    FILE *file = fopen(data_path(), "r");
+    const char *path = data_path("PRIRORIO_INSTALLED_PRODUCTS", "InstalledProducts.txt");
+    FILE *file = fopen(path, "r");
     if (!file) {
-        set_error("No installed products", data_path());
+        set_error("No installed products", path);
         return;
     }
     char line[4096];

@@ -15,11 +15,7 @@
  * with the XML of each matching record.
  */
 #define _GNU_SOURCE
-#include <ctype.h>
-#include <dlfcn.h>
-#include <stdio.h>
-#include <stdlib.h>
-#include <string.h>
+#include "StubData.h"
 #include <strings.h>
 
 #define WS_SUCCESS 0
@@ -105,38 +101,12 @@ static Node *add_node(Pipeline *p, int kind)
 
 /* --- the server's data --- */
 
-static char *trim(char *s)
-{
-    while (isspace((unsigned char)*s))
-        s++;
-    char *end = s + strlen(s);
-    while (end > s && isspace((unsigned char)end[-1]))
-        *--end = '\0';
-    return s;
-}
-
 static char *append(char *text, const char *more)
 {
     size_t length = text ? strlen(text) : 0;
     text = realloc(text, length + strlen(more) + 1);
     strcpy(text + length, more);
     return text;
-}
-
-static const char *data_path(void)
-{
-    static char path[4096];
-    const char *set = getenv("PRIRORIO_UPDATE_SERVER_DATA");
-    if (set && *set)
-        return set;
-    Dl_info info;
-    if (!dladdr((void *)data_path, &info) || !info.dli_fname)
-        return "UpdateServerData.txt";
-    snprintf(path, sizeof path, "%s", info.dli_fname);
-    char *slash = strrchr(path, '/');
-    size_t folder = slash ? (size_t)(slash + 1 - path) : 0;
-    snprintf(path + folder, sizeof path - folder, "UpdateServerData.txt");
-    return path;
 }
 
 static void free_records(Record *record)
@@ -158,7 +128,7 @@ static void free_records(Record *record)
 /* Returns 0 when the file cannot be read. */
 static int read_data(Record **records, int *status)
 {
-    FILE *file = fopen(data_path(), "r");
+    FILE *file = fopen(data_path("PRIRORIO_UPDATE_SERVER_DATA", "UpdateServerData.txt"), "r");
     if (!file)
         return 0;
     *records = NULL;

@@ -62,16 +62,6 @@ namespace PriroRio.Tests
             return Path.Combine(UpdateConstants.InstallerCacheDir, name + " " + version);
         }
 
-        /// <summary>Puts an unpacked installer of the product at the version into the folder.</summary>
-        private static void Unpacked(string folder, string productCode, string version)
-        {
-            Directory.CreateDirectory(folder);
-            File.WriteAllText(Path.Combine(folder, "nidist.id"), "[Volume Id]\nUpdateInfoFile=updateinfo.xml\n");
-            File.WriteAllText(Path.Combine(folder, "updateinfo.xml"),
-                "<updateInfo><server version=\"1.0\">" + (productCode == null ? "" : "<UPC version=\"" + version + "\">" + productCode + "</UPC>") +
-                "</server><client version=\"1.0\"><installDirectory>NIDIR</installDirectory></client></updateInfo>");
-        }
-
         [Fact]
         public void OffersOnlyUpdatesWhoseWindowHoldsTheInstalledVersion()
         {
@@ -160,7 +150,7 @@ namespace PriroRio.Tests
         public void InstallsAnUpdateWhoseInstallerIsAlreadyUnpacked()
         {
             string products = TestEnvironment.InstalledProducts("{P-A} | 1.0 | Product A | " + ProductA + " | 1.0");
-            Unpacked(CacheLocation("Product A", "2.0"), ProductA, "2.0");
+            TestEnvironment.Unpacked(CacheLocation("Product A", "2.0"), ProductA, "2.0");
             using (UpdateServer server = new UpdateServer())
             {
                 server.Answer(0, server.Record("A-2.0", "Product A", ProductA, "2.0", "0.5", "missing.zip", "x"));
@@ -188,7 +178,7 @@ namespace PriroRio.Tests
         public void FailingInstallerExitCodeGivesAFailedEntry()
         {
             TestEnvironment.InstalledProducts("{P-B} | 1.0 | Product B | " + ProductB + " | 1.0");
-            Unpacked(CacheLocation("Product B", "2.0"), null, "2.0");
+            TestEnvironment.Unpacked(CacheLocation("Product B", "2.0"), null, "2.0");
             using (UpdateServer server = new UpdateServer())
             {
                 server.Answer(0, server.Record("B-2.0", "Product B", ProductB, "2.0", "0.5", "missing.zip", "x"));

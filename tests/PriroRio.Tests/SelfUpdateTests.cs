@@ -50,18 +50,6 @@ namespace PriroRio.Tests
             return File.ReadAllText(products).Contains(UpdateConstants.UpdateServiceUPC + " | " + version);
         }
 
-        private static string[] ToastTexts()
-        {
-            if (!Directory.Exists(UpdateConstants.ToastDirectory))
-                return new string[0];
-            return Directory.GetFiles(UpdateConstants.ToastDirectory, "AllaTro.*.xml").Select(file =>
-            {
-                XmlDocument toast = new XmlDocument();
-                toast.Load(file);
-                return toast["toastData"]["text"].InnerText;
-            }).ToArray();
-        }
-
         [Fact]
         public void WizardAsksToUpdateTheServiceAndHandsOverOrCloses()
         {
@@ -104,14 +92,14 @@ namespace PriroRio.Tests
             ServiceOnServer("2.0");
             using (WizardDriver service = WizardDriver.Start("-checkForUpdates"))
                 service.AssertEnds();
-            Assert.Equal(new[] { "A newer Update Service is available." }, ToastTexts());
+            Assert.Equal(new[] { "A newer Update Service is available." }, TestEnvironment.ToastTexts());
 
             // Not newer than the running service: the check goes on.
             Directory.Delete(UpdateConstants.ToastDirectory, true);
             ServiceOnServer("1.1");
             using (WizardDriver service = WizardDriver.Start("-checkForUpdates"))
                 service.AssertEnds();
-            Assert.Equal(new[] { "1 new updates are available." }, ToastTexts());
+            Assert.Equal(new[] { "1 new updates are available." }, TestEnvironment.ToastTexts());
         }
     }
 }

@@ -57,18 +57,6 @@ namespace PriroRio.Tests
                 service.AssertEnds();
         }
 
-        private static string[] ToastTexts()
-        {
-            if (!Directory.Exists(UpdateConstants.ToastDirectory))
-                return new string[0];
-            return Directory.GetFiles(UpdateConstants.ToastDirectory, "AllaTro.*.xml").Select(file =>
-            {
-                XmlDocument toast = new XmlDocument();
-                toast.Load(file);
-                return toast["toastData"]["text"].InnerText;
-            }).OrderBy(text => text).ToArray();
-        }
-
         private static bool CheckingIsScheduled()
         {
             return ObjectFactory.GetInstance<ITaskScheduler>().IsTaskScheduled(UpdateConstants.UpdateServiceCheckingTaskName);
@@ -78,7 +66,7 @@ namespace PriroRio.Tests
         public void SilentCheckToastsTheNewUpdatesAndMarksThemToasted()
         {
             Run("-checkForUpdates");
-            Assert.Equal(new[] { "2 new updates are available." }, ToastTexts());
+            Assert.Equal(new[] { "2 new updates are available." }, TestEnvironment.ToastTexts());
             Assert.True(new UpdateConfig().GetBool(UpdateConfig.ToastedUpdatesSection, "A-2.0", false, true));
 
             Directory.Delete(UpdateConstants.ToastDirectory, true);
@@ -87,12 +75,12 @@ namespace PriroRio.Tests
                 server.Record("B-2.0", "Product B", ProductB, "2.0", "0.5", "b.zip", "x", true),
                 server.Record("C-2.0", "Product C", ProductC, "2.0", "0.5", "c.zip", "x", true));
             Run("-checkForUpdates");
-            Assert.Equal(new[] { "1 new updates are available, 3 in all." }, ToastTexts());
+            Assert.Equal(new[] { "1 new updates are available, 3 in all." }, TestEnvironment.ToastTexts());
 
             // Nothing new: no toast.
             Directory.Delete(UpdateConstants.ToastDirectory, true);
             Run("-checkForUpdates");
-            Assert.Empty(ToastTexts());
+            Assert.Empty(TestEnvironment.ToastTexts());
         }
 
         [Fact]
@@ -126,10 +114,10 @@ namespace PriroRio.Tests
             Run("-newInstall", "-rebootRequired", "1");
             Assert.Equal(UpdateConstants.UpdateServiceExe + " -newInstall",
                 TestEnvironment.Registry.GetRegistryKey(false, RegistryUtils.USRegKeys.RunKey, UpdateConstants.UpdateServicePipelineName, null));
-            Assert.Empty(ToastTexts());
+            Assert.Empty(TestEnvironment.ToastTexts());
 
             Run("-newInstall");
-            Assert.Equal(new[] { "2 new updates are available." }, ToastTexts());
+            Assert.Equal(new[] { "2 new updates are available." }, TestEnvironment.ToastTexts());
         }
 
         [Fact]
@@ -138,7 +126,7 @@ namespace PriroRio.Tests
             Run("-newInstallConfigure", "1");
             Assert.True(CheckingIsScheduled());
             Assert.True(ObjectFactory.GetInstance<IUpdateOptions>().ScheduledChecking);
-            Assert.Equal(new[] { "2 new updates are available." }, ToastTexts());
+            Assert.Equal(new[] { "2 new updates are available." }, TestEnvironment.ToastTexts());
 
             TestEnvironment.UseFreshConfig();
             ObjectFactory.GetInstance<ITaskScheduler>().DeleteScheduledTask(UpdateConstants.UpdateServiceCheckingTaskName);
@@ -245,11 +233,7 @@ namespace PriroRio.Tests
                 second.AssertEnds();
 
             // The first instance installed Product A; a second one asks it for the final page.
-            string folder = Path.Combine(UpdateConstants.InstallerCacheDir, "Product A 2.0");
-            Directory.CreateDirectory(folder);
-            File.WriteAllText(Path.Combine(folder, "nidist.id"), "[Volume Id]\nUpdateInfoFile=updateinfo.xml\n");
-            File.WriteAllText(Path.Combine(folder, "updateinfo.xml"),
-                "<updateInfo><server version=\"1.0\"><UPC version=\"2.0\">" + ProductA + "</UPC></server></updateInfo>");
+            TestEnvironment.Unpacked(Path.Combine(UpdateConstants.InstallerCacheDir, "Product A 2.0"), ProductA, "2.0");
             using (WizardDriver first = WizardDriver.Start())
             {
                 first.Page<WelcomePageView>();

@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using PriroRio.Common;
 using StructureMap;
 using Xunit;
@@ -106,6 +107,25 @@ namespace PriroRio.Tests
             File.WriteAllLines(file, lines);
             Environment.SetEnvironmentVariable("PRIRORIO_INSTALLED_PRODUCTS", file);
             return file;
+        }
+
+        /// <summary>The texts of the toasts in the toast folder.</summary>
+        public static string[] ToastTexts()
+        {
+            if (!Directory.Exists(UpdateConstants.ToastDirectory))
+                return new string[0];
+            return Directory.GetFiles(UpdateConstants.ToastDirectory, ToastData.Prefix + "*" + ToastData.Suffix)
+                .Select(file => new ToastData(file).Text).OrderBy(text => text).ToArray();
+        }
+
+        /// <summary>Puts an unpacked installer of the product (none when null) at the version into the folder.</summary>
+        public static void Unpacked(string folder, string productCode, string version)
+        {
+            Directory.CreateDirectory(folder);
+            File.WriteAllText(Path.Combine(folder, "nidist.id"), "[Volume Id]\nUpdateInfoFile=updateinfo.xml\n");
+            File.WriteAllText(Path.Combine(folder, "updateinfo.xml"),
+                "<updateInfo><server version=\"1.0\">" + (productCode == null ? "" : "<UPC version=\"" + version + "\">" + productCode + "</UPC>") +
+                "</server><client version=\"1.0\"><installDirectory>NIDIR</installDirectory></client></updateInfo>");
         }
 
         /// <summary>Writes an executable shell script into the data folder.</summary>

@@ -47,16 +47,6 @@ namespace PriroRio.Tests
                 server.Record("B-2.0", "Product B", ProductB, "2.0", "0.5", "b.zip", "x", true) }.Concat(more).ToArray());
         }
 
-        /// <summary>Puts Product A's update, unpacked, into its cache folder: it counts as downloaded.</summary>
-        private static void UnpackedProductA()
-        {
-            string folder = Path.Combine(UpdateConstants.InstallerCacheDir, "Product A 2.0");
-            Directory.CreateDirectory(folder);
-            File.WriteAllText(Path.Combine(folder, "nidist.id"), "[Volume Id]\nUpdateInfoFile=updateinfo.xml\n");
-            File.WriteAllText(Path.Combine(folder, "updateinfo.xml"),
-                "<updateInfo><server version=\"1.0\"><UPC version=\"2.0\">" + ProductA + "</UPC></server></updateInfo>");
-        }
-
         private static ListView UpdatesList(WizardDriver wizard)
         {
             wizard.Page<ListOfUpdatesPageView>();
@@ -132,7 +122,7 @@ namespace PriroRio.Tests
         [Fact]
         public void ListSelectsAllOrNoneShowsWhatIsLeftToDownloadAndSavesToAFile()
         {
-            UnpackedProductA();
+            TestEnvironment.Unpacked(Path.Combine(UpdateConstants.InstallerCacheDir, "Product A 2.0"), ProductA, "2.0");
             using (WizardDriver wizard = WizardDriver.Start("-page", "checking"))
             {
                 ListView list = UpdatesList(wizard);
@@ -167,7 +157,7 @@ namespace PriroRio.Tests
         [Fact]
         public void InstallsTheCheckedUpdatesThenCloses()
         {
-            UnpackedProductA();
+            TestEnvironment.Unpacked(Path.Combine(UpdateConstants.InstallerCacheDir, "Product A 2.0"), ProductA, "2.0");
             using (WizardDriver wizard = WizardDriver.Start("-page", "checking"))
             {
                 ListView list = UpdatesList(wizard);
