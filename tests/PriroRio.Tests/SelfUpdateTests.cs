@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Xml;
 using PriroRio.Common;
 using PriroRio.UpdatePresentation;
 using Xunit;

@@ -6,7 +6,6 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
-using System.Xml;
 using PriroRio.Common;
 using PriroRio.UpdatePresentation;
 using StructureMap;

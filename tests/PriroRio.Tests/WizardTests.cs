@@ -96,7 +96,8 @@ namespace PriroRio.Tests
             {
                 wizard.Page<WelcomePageView>();
                 wizard.Click("checkForUpdatesButton");
-                Assert.Equal(2, WizardDriver.On(UpdatesList(wizard), () => UpdatesList(wizard).Items.Count));
+                ListView list = UpdatesList(wizard);
+                Assert.Equal(2, WizardDriver.On(list, () => list.Items.Count));
                 Assert.True(new UpdateConfig().GetDateTime(UpdateConfig.ActionsHistorySection, "LastCheckDate", DateTime.MinValue, true) > DateTime.Now.AddMinutes(-1));
             }
 
