@@ -55,7 +55,7 @@ namespace PriroRio.Tests
         {
             Version installed = LaunchConditionEvaluationMSI.Version;
             Exception failed = CheckAgainst(server => server.Record("LC-2.0", "Launch Condition Evaluator",
-                UpdateConstants.LaunchConditionsUPC, "2.0", "0.5", "lc.zip", "0" + server.Put("lc.zip", EvaluatorZip()).Substring(1)));
+                UpdateConstants.LaunchConditionsUPC, "2.0", "0.5", "lc.zip", "x" + server.Put("lc.zip", EvaluatorZip()).Substring(1)));
             Assert.IsType<UpdateServiceException>(failed);
             Assert.Equal(installed, LaunchConditionEvaluationMSI.Version);
         }

@@ -138,11 +138,11 @@ namespace PriroRio.Tests
 
                 // A download whose checksum does not match is an error, and is not kept.
                 File.Delete(download);
-                server.Answer(0, server.Record("A-2.0", "Product A", ProductA, "2.0", "0.5", "a.zip", "0" + checksum.Substring(1)));
+                server.Answer(0, server.Record("A-2.0", "Product A", ProductA, "2.0", "0.5", "a.zip", "x" + checksum.Substring(1)));
                 Check(false);
                 DownloadAll();
                 Assert.True(engine.IsErrorDownloadingOrUncompressing());
-                Assert.False(File.Exists(Path.Combine(Path.GetTempPath(), "Product A0" + checksum.Substring(1) + ".tmp")), "kept");
+                Assert.False(File.Exists(Path.Combine(Path.GetTempPath(), "Product Ax" + checksum.Substring(1) + ".tmp")), "kept");
             }
         }
 
