@@ -107,7 +107,8 @@ namespace PriroRio.Common {
 				(x.Arguments == y.Arguments) &&
 				(x.Persist == y.Persist) &&
 				(x.PersistHours == y.PersistHours) &&
-				(x.Visible == y.Visible);
+				(x.Visible == y.Visible) &&
+				(x.RequiresElevation == y.RequiresElevation);
 		}
 
 		public static bool operator !=(ToastButtonData x, ToastButtonData y)

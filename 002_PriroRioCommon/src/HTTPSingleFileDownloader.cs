@@ -95,7 +95,7 @@ namespace PriroRio.Common
 
                 DownloadStatistics stats = new DownloadStatistics();
                 stats.Canceled = m_canceled;
-                stats.Duration = DateTime.Now.Ticks - startTime.Ticks;
+                stats.Duration = (long)(DateTime.Now - startTime).TotalSeconds;
                 stats.Time = DateTime.Now;
                 stats.Size = dlData.FileSize;
                 stats.Success = bytesRead == 0;

@@ -58,6 +58,10 @@ namespace PriroRio.Common
             {
                 return -1;
             }
+            finally
+            {
+                process.Dispose();
+            }
         }
 
         private static Process CreateProcess(string exe, string arguments, bool elevate)

@@ -164,7 +164,9 @@ namespace PriroRio.Common
         /// <param name="item">Item to remove</param>
         public void DelayRemove(T item)
         {
-            DelayRemoveAt(IndexOf(item));
+            int index = IndexOf(item);
+            if (index >= 0)
+                DelayRemoveAt(index);
         }
 
         /// <summary>

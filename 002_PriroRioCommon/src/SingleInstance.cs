@@ -1,10 +1,11 @@
 /*
  * Decides whether the calling process is the first to claim a named global mutex, whose name can
  * be narrowed by login session, by user account or both. Construct with a name, then call
- * IsPrimaryInstance. The mutex object is kept in a static field, so it stays referenced after the
+ * IsPrimaryInstance. Each mutex object is kept in a static list, so it stays referenced after the
  * call returns.
  */
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.Security.AccessControl;
 using System.Security.Principal;
@@ -21,7 +22,7 @@ namespace PriroRio.Common {
             ByUserAccount = 4
         }
 
-        private static Mutex _primaryMutex;
+        private static List<Mutex> _primaryMutexes = new List<Mutex>();
         private string _primaryInstanceMutexName;
 
         public SingleInstance( string name, Uniqueness howUnique ) {
@@ -33,17 +34,19 @@ namespace PriroRio.Common {
 
         public bool IsPrimaryInstance() {
             bool isPrimary;
+            Mutex primaryMutex;
             try {
                 // Creating a mutex whose name already exists sets isPrimary to false; being denied
                 // access to an existing one also counts as not primary.
-                _primaryMutex = new Mutex( true, _primaryInstanceMutexName, out isPrimary );
+                primaryMutex = new Mutex( true, _primaryInstanceMutexName, out isPrimary );
+                _primaryMutexes.Add( primaryMutex );
 
             } catch( UnauthorizedAccessException ) {
 
                 return false;
             }
             if( isPrimary ) {
-                _primaryMutex.ReleaseMutex();
+                primaryMutex.ReleaseMutex();
             }
 
             return isPrimary;

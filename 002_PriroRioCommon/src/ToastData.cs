@@ -510,8 +510,8 @@ namespace PriroRio.Common
         /// <returns></returns>
         public override bool Equals(Object obj)
         {
-            // All comparison is delegated to the == operator on the cast value.
-            return (this == (ToastData)obj) ? true : false;
+            // All comparison is delegated to the == operator, so null or another type compares false.
+            return (this == (obj as ToastData)) ? true : false;
         }
 
         public override int GetHashCode()
@@ -526,6 +526,10 @@ namespace PriroRio.Common
             // Dates are compared as strings. For example, 10:15:30.250 and 10:15:30.900 on the
             // same day print alike and count as equal. m_filename is compared too, so a toast read
             // from a file and one built from the same node differ unless both hold the same path.
+            if (ReferenceEquals(x, y))
+                return true;
+            if (ReferenceEquals(x, null) || ReferenceEquals(y, null))
+                return false;
             if ((x.m_toastID == y.m_toastID) &&
                 (x.m_creationDate.ToString() == y.m_creationDate.ToString()) &&
                 (x.m_displayDate.ToString() == y.m_displayDate.ToString()) &&

@@ -76,7 +76,7 @@ namespace PriroRio.Common
         {
             if (node.Attributes["version"] == null
                 || new Version(node.Attributes["version"].InnerText) >= new Version(2, 0))
-                throw new NotImplementedException("Unable to parse client version: " + node.Attributes["version"].InnerText);
+                throw new NotImplementedException("Unable to parse client version: " + node.Attributes["version"]?.InnerText);
 
             foreach (XmlNode nsitem in node.ChildNodes)
             {
@@ -99,7 +99,7 @@ namespace PriroRio.Common
         {
             if (node.Attributes["version"] == null
                 || new Version(node.Attributes["version"].InnerText) >= new Version(2, 0))
-                throw new NotImplementedException("Unable to parse server version: " + node.Attributes["version"].InnerText);
+                throw new NotImplementedException("Unable to parse server version: " + node.Attributes["version"]?.InnerText);
                 
 
             foreach (XmlNode nsitem in node.ChildNodes)
@@ -112,13 +112,15 @@ namespace PriroRio.Common
                     case "installConditions":
                         foreach (XmlNode installCondition in nsitem)
                         {
-                            m_installConditions.Add(new UpdateInfoInstallCondition(installCondition));
+                            if (installCondition is XmlElement)
+                                m_installConditions.Add(new UpdateInfoInstallCondition(installCondition));
                         }
                         break;
                     case "supportedHardware":
                         foreach (XmlNode supportedHardware in nsitem)
                         {
-                            m_supportedHardware.Add(new UpdateInfoHardware(supportedHardware));
+                            if (supportedHardware is XmlElement)
+                                m_supportedHardware.Add(new UpdateInfoHardware(supportedHardware));
                         }
                         break;
                 }

@@ -2,8 +2,11 @@ using System;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using System.Threading;
+using System.Xml;
 using PriroRio.Common;
+using PriroRio.Common.MIFSystemUtility;
 using StructureMap;
 using Xunit;
 
@@ -108,6 +111,42 @@ namespace PriroRio.Tests
                         "<installConditions><installCondition type=\"MSI\">VersionNT &lt; 600 OR (NIDIR)</installCondition></installConditions>"));
                 Assert.Equal(new[] { "A-2.0" }, (Check(false) > 0 ? OfferedIds() : new string[0]));
             }
+        }
+
+        [Fact]
+        public void CollectingAnEarlierConditionEvaluatorLeavesTheLaterOnesPackageOpen()
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(LaunchConditionEvaluationMSI.MSIPath));
+            File.WriteAllText(LaunchConditionEvaluationMSI.MSIPath, "evaluator");
+            OpenAndCloseEvaluators();
+            NIPaths paths = new NIPaths();
+            paths.Open(LaunchConditionEvaluationMSI.MSIPath);
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
+            Assert.Equal(MSICONDITION.MSICONDITION_TRUE, paths.EvaluateCondition("1 = 1"));
+            paths.Close();
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static void OpenAndCloseEvaluators()
+        {
+            for (int i = 0; i < 10; i++)
+            {
+                NIPaths paths = new NIPaths();
+                paths.Open(LaunchConditionEvaluationMSI.MSIPath);
+                paths.Close();
+            }
+        }
+
+        [Fact]
+        public void UpdateInfoPassesOverCommentsInItsLists()
+        {
+            XmlDocument doc = new XmlDocument();
+            doc.LoadXml("<updateInfo><server version=\"1.0\"><installConditions><!-- none --></installConditions>" +
+                "<supportedHardware><!-- any board --><hardware name=\"Board\"/></supportedHardware></server></updateInfo>");
+            UpdateInfo info = new UpdateInfo(doc["updateInfo"]);
+            Assert.Empty(info.InstallConditions);
+            Assert.Equal("Board", Assert.Single(info.SupportedHardware).Name);
         }
 
         [Fact]

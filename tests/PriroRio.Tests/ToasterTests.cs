@@ -79,6 +79,7 @@ namespace PriroRio.Tests
                 Publish("2 new updates are available.", "/bin/true", "");
                 ToastData toast = new ToastData(Assert.Single(ToastFiles()));
                 Assert.Equal("2 new updates are available.", toast.Text);
+                Assert.True(toast != null && !toast.Equals(null) && !toast.Equals(toast.Text));
 
                 // The runner runs the once-only task that launches the toaster, and removes it.
                 for (int i = 0; i < 100 && (ToasterProcesses().Length == 0 || scheduler.IsTaskScheduled(ToastPublisher.ToasterTaskName)); i++)

@@ -2,8 +2,9 @@
  * Wraps a native library that opens an installer package, collects requested path properties,
  * resolves them and evaluates installer condition strings. Every call passes only strings and no
  * handle, so the opened package is held by the native library and shared by all NIPaths instances.
- * The finalizer calls Close, so collecting any instance closes whatever package is open. The int
- * results are the native return codes, passed back unchanged.
+ * The finalizer calls Close only for an instance that opened the package and has not closed it, so
+ * collecting an earlier instance leaves a later one's package open. The int results are the native
+ * return codes, passed back unchanged.
  */
 namespace PriroRio.Common.MIFSystemUtility
 {
@@ -12,20 +13,25 @@ namespace PriroRio.Common.MIFSystemUtility
 
     public class NIPaths
     {
+        private bool m_isOpen;
+
         public NIPaths()
         {
         }
 
         ~NIPaths()
         {
-            Close();
+            if (m_isOpen)
+                Close();
         }
 
         public int Open(string pathToMSI) {
+            m_isOpen = true;
             return NativeMethods.NIPaths_Open(pathToMSI);
         }
 
         public void Close() {
+            m_isOpen = false;
             NativeMethods.NIPaths_Close();
         }
 
