@@ -391,11 +391,11 @@ public class ToastForm : Form
 	{
 		if ( !this.m_Ignoring )
 		{
-			// Example: a working area 1920 wide gives Left = 1920 - (250 + 10) = 1660; Top at the
-			// area's height puts the window just below its bottom edge, so a later SlideUpOne
-			// raises it into view.
-			this.Left		= SystemInformation.WorkingArea.Size.Width - ( Size.Width + ToastForm.Margin );
-			this.Top		= SystemInformation.WorkingArea.Size.Height;
+			// Example: a working area whose right edge is at 1920 gives Left = 1920 - (250 + 10) = 1660;
+			// Top at the area's bottom puts the window just below its bottom edge, so a later
+			// SlideUpOne raises it into view.
+			this.Left		= SystemInformation.WorkingArea.Right - ( Size.Width + ToastForm.Margin );
+			this.Top		= SystemInformation.WorkingArea.Bottom;
 
 			this.m_AimLocation			= Location;
 		}

@@ -85,7 +85,8 @@ class ToastManager
 		if ( this.m_Toasts.Count != this.m_PosponedToasts.Count )
 		{
 			// Toasts are waiting, schedule the next update for when they are due
-			this.m_Timer.Interval	= (Int32)GetNextUpdateTime().TotalMilliseconds;
+			// A toast due more than about 24.8 days ahead gets the longest interval; the tick rearms it.
+			this.m_Timer.Interval	= (Int32)Math.Min( GetNextUpdateTime().TotalMilliseconds, Int32.MaxValue - 100 );
 
 			// This margin makes the toast strictly past its date when the tick runs, because
 			// ShowDueToasts compares with <.
@@ -113,7 +114,7 @@ class ToastManager
 	}
 
 	/// <summary>
-	/// Takes the earliest display date among hidden toasts only, and returns TimeSpan.MinValue when
+	/// Takes the earliest display date among hidden toasts only, and returns TimeSpan.Zero when
 	/// that date has already passed.
 	/// </summary>
 	private TimeSpan GetNextUpdateTime()
@@ -132,7 +133,7 @@ class ToastManager
 
 		//If the next update is already due
 		if ( nextUpdate <= DateTime.Now )
-			return TimeSpan.MinValue;
+			return TimeSpan.Zero;
 
 		//Return date span
 		TimeSpan diff				= nextUpdate - DateTime.Now;
@@ -184,10 +185,11 @@ class ToastManager
 				}
 				else if (this.m_ResourceMap.ContainsKey(data.UniqueFamilyId))
 				{
-					// Another file already holds this family id, so its toast is removed and the
-					// new file takes over; at most one toast per family is kept.
+					// Another file already holds this family id, so its toast and file are removed
+					// and the new file takes over; at most one toast per family is kept.
 					ToastForm removeToast = m_Toasts[m_ResourceMap[data.UniqueFamilyId]];
 					RemoveToast(removeToast);
+					File.Delete(removeToast.GetFilename());
 				}
 
 				//Create new toast
@@ -228,7 +230,9 @@ class ToastManager
 			// Close this instance
 			toast.Dismiss();
 			
+			// The closed window leaves both maps; the next pass reads its file into a new one.
 			PermanentlyRemoveToast( toast );
+			return;
 		}
 
 		// Add to posponed toasts map
@@ -315,8 +319,8 @@ class ToastManager
 	/// </summary>
 	public void ShowDueToasts()
 	{
-		//If there are toasts in queue
-		foreach ( ToastForm toast in this.m_Toasts.Values )
+		//If there are toasts in queue; a copy, as DisplayToast may remove from the map
+		foreach ( ToastForm toast in new ArrayList( this.m_Toasts.Values ) )
 		{
 			//If toast is ready for display
 			if ( toast.GetDisplayDate() < DateTime.Now && !toast.Visible )

@@ -135,6 +135,19 @@ namespace PriroRio.Tests
         }
 
         [Fact]
+        public void ToastDueInAMonthLeavesItsTaskAndTheToasterEnds()
+        {
+            ToastData later = new ToastData();
+            later.Text = "In a month.";
+            later.DisplayDate = DateTime.Now.AddDays(30);
+            Assert.True(ToastPublisher.Publish(later));
+            using (WizardDriver toaster = StartToaster())
+                toaster.AssertEnds();
+            Assert.True(ObjectFactory.GetInstance<ITaskScheduler>().IsTaskScheduled(ToastPublisher.ToasterTaskName));
+            Assert.Equal(new[] { later.Filename }, ToastFiles());
+        }
+
+        [Fact]
         public void DroppedToastAppearsAndOneWhoseSignatureDoesNotCheckDoesNot()
         {
             Publish("First toast.", "/bin/true", "");

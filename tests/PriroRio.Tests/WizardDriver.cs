@@ -29,6 +29,8 @@ namespace PriroRio.Tests
             Thread thread = new Thread(() =>
             {
                 SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
+                // An exception in the message loop ends the program's run as a failure, not in a dialog.
+                Application.SetUnhandledExceptionMode(UnhandledExceptionMode.ThrowException);
                 foreach (Action action in work.GetConsumingEnumerable())
                     action();
             });
