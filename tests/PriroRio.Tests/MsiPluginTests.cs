@@ -7,6 +7,7 @@ using System.Threading;
 using System.Xml;
 using PriroRio.Common;
 using PriroRio.Common.MIFSystemUtility;
+using PriroRio.UpdateEngine;
 using StructureMap;
 using Xunit;
 
@@ -107,10 +108,22 @@ namespace PriroRio.Tests
                 server.Answer(0,
                     server.Record("A-2.0", "Product A", ProductA, "2.0", "0.5", "a.zip", "x", false,
                         "<installConditions><installCondition type=\"MSI\">VersionNT &gt;= 600 AND NOT NIDIR</installCondition></installConditions>"),
-                    server.Record("B-2.0", "Product B", ProductB, "2.0", "0.5", "b.zip", "x", false,
-                        "<installConditions><installCondition type=\"MSI\">VersionNT &lt; 600 OR (NIDIR)</installCondition></installConditions>"));
+                    server.Record("B-2.0", "Product B", ProductB, "2.0", "0.5", "b.zip", "x").Replace("</plugin>",
+                        "</plugin><installConditions><installCondition type=\"MSI\">VersionNT &lt; 600 OR (NIDIR)</installCondition></installConditions>"));
                 Assert.Equal(new[] { "A-2.0" }, (Check(false) > 0 ? OfferedIds() : new string[0]));
             }
+        }
+
+        [Fact]
+        public void CatalogAfterADeclarationAndADisplayVersionWithASuffix()
+        {
+            string update = "<update><productName>P</productName><ID>P-2.0b</ID><displayVersion>2.0b</displayVersion>" +
+                "<critical>false</critical><softwareType code=\"module\"/><requiresSSP>false</requiresSSP>" +
+                "<downloadSize>1</downloadSize><plugin type=\"MSI\"/></update>";
+            EngineUpdate parsed = (EngineUpdate)Assert.Single(UpdateCatalog.FromXML("<?xml version=\"1.0\"?><body>" + update + "</body>").Updates);
+            Assert.Equal("P-2.0b", EngineUpdate.FromXML("<?xml version=\"1.0\"?>" + update).Id);
+            Assert.Equal(new Version(0, 0), parsed.ConvertDisplayVersionToVersion(parsed.DisplayVersion));
+            Assert.Equal(new Version(0, 0), parsed.ConvertDisplayVersionToVersion("2b"));
         }
 
         [Fact]

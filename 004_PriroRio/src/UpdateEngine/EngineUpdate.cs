@@ -165,10 +165,10 @@ namespace PriroRio.UpdateEngine
                 throw new ArgumentException("Failed to parse update", exc);
             }
          
-            if (updateInfoDocument.ChildNodes[0].Name == "update")
+            if (updateInfoDocument.DocumentElement.Name == "update")
             {
                 int requiredFieldCount = 0;
-                foreach (XmlNode node in updateInfoDocument.ChildNodes[0].ChildNodes)
+                foreach (XmlNode node in updateInfoDocument.DocumentElement.ChildNodes)
                 {
                     switch (node.Name)
                     {
@@ -307,8 +307,6 @@ namespace PriroRio.UpdateEngine
                         default:
                             break;
                     }
-                    if (requiredFieldCount == 8)
-                        break;
                 }
                 if (requiredFieldCount != 8)
                     throw new ArgumentException("Not all required information present");
@@ -474,7 +472,10 @@ namespace PriroRio.UpdateEngine
             catch (ArgumentException)
             {
                 if (!displayVersion.Contains("."))
-                    return new Version(displayVersion + ".0");
+                    return ConvertDisplayVersionToVersion(displayVersion + ".0");
+            }
+            catch (FormatException)
+            {
             }
             return new Version(0, 0);
         }

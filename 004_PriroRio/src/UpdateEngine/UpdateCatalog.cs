@@ -56,7 +56,7 @@ namespace PriroRio.UpdateEngine
                 doc.LoadXml(xml);
 
                 // Save each update to the array.
-                foreach (XmlNode node in doc.FirstChild.ChildNodes)
+                foreach (XmlNode node in doc.DocumentElement.ChildNodes)
                 {
                     if (node.Name == "update")
                     {
