@@ -90,8 +90,8 @@ namespace PriroRio.UpdatePresentation
 
         /// <summary>
         /// Cancelling all three is enough because only one runs at a time; the flag is checked
-        /// after the engine call returns, so a running step finishes and only the next step is
-        /// skipped.
+        /// after the engine call returns, so a running step finishes and only the next step, or
+        /// the move to the results, is skipped.
         /// </summary>
         public override void Back()
         {
@@ -231,6 +231,11 @@ namespace PriroRio.UpdatePresentation
             catch (Exception ex)
             {
                 parentPresenter.Exception = new UpdateServiceException(ErrorType.Unknown, "Evaluating updates failed", ex, true);
+            }
+
+            if (((BackgroundWorker)sender).CancellationPending)
+            {
+                e.Cancel = true;
             }
         }
 

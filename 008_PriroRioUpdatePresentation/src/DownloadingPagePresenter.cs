@@ -71,6 +71,7 @@ namespace PriroRio.UpdatePresentation
                     if (info.CurrentSize < info.CurrentSizeLeft)
                     {
                         parentPresenter.Exception = new UpdateServiceException(ErrorType.DownloadError, "Invalid download size.", true); // fatal - lets not retry
+                        downloader.CancelAsync();
                         parentPresenter.ChangePage(typeof(IErrorPageView), false);
                         return;
                     }

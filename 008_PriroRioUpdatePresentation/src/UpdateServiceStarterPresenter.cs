@@ -184,8 +184,9 @@ namespace PriroRio.UpdatePresentation
           if (line.IsNewInstallConfigure)
             CheckSilently(UpdateCheckInvokerType.Installer);
         }
-        catch
+        catch (Exception ex)
         {
+          LogError("UpdateService:CommandLineNewInstallConfigure", ex);
         }
         return true;
       }

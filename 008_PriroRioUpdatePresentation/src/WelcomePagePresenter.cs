@@ -89,25 +89,25 @@ namespace PriroRio.UpdatePresentation
                 {
                     welcomePageView.LastUpdateDate = lastUpdateDate;
                 }
-
-                parentPresenter.EnableUIElements(UIElements.CheckForUpdatesButton | UIElements.CancelButton | UIElements.OptionsLink);
-
-                IUpdateServiceAccessMode updateServiceAccessMode = ObjectFactory.GetInstance<IUpdateServiceAccessMode>();
-                if (!updateServiceAccessMode.IsEnabled())
-                {
-                    // A false answer from the disabled-service message closes the wizard; a true
-                    // one leaves the welcome page usable.
-                    if (!welcomePageView.DisplayDisabledMessage())
-                    {
-                        parentPresenter.Close();
-                    }
-                }
             }
             catch
             {
                 // If we get any errors reading the dates, just continue on without setting
                 // the dates.
                 welcomePageView.ErrorGettingLastDates();
+            }
+
+            parentPresenter.EnableUIElements(UIElements.CheckForUpdatesButton | UIElements.CancelButton | UIElements.OptionsLink);
+
+            IUpdateServiceAccessMode updateServiceAccessMode = ObjectFactory.GetInstance<IUpdateServiceAccessMode>();
+            if (!updateServiceAccessMode.IsEnabled())
+            {
+                // A false answer from the disabled-service message closes the wizard; a true
+                // one leaves the welcome page usable.
+                if (!welcomePageView.DisplayDisabledMessage())
+                {
+                    parentPresenter.Close();
+                }
             }
         }
     }
