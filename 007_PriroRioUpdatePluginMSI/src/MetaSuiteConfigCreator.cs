@@ -171,12 +171,13 @@ namespace PriroRio.UpdatePluginMSI
                 foreach (UpdateInfoLicenseFile licenseFile in licenseGroup.LicenseFiles)
                 {
                     // UpdateInfo stores a path relative to the distribution directory for the license files. Copy them all to one
-                    // directory to keep it simple.
-                    string tempLocation = Path.Combine(UpdateConstants.InstallerCacheDir, "Licenses");
+                    // directory, in a folder per distribution, group and file, so that files of the same name stay apart.
+                    string licenseFolder = Path.Combine("Licenses", Path.GetFileName(distributionPath), result.Count.ToString(), eula.Files.Count.ToString());
+                    string tempLocation = Path.Combine(UpdateConstants.InstallerCacheDir, licenseFolder);
                     Directory.CreateDirectory(tempLocation);
                     FileInfo info = new FileInfo(Path.Combine(distributionPath, licenseFile.Path));
                     info.CopyTo(Path.Combine(tempLocation, info.Name), true);
-                    eula.Files.Add(new MetaSuiteLanguageString(licenseFile.Language, Path.Combine("Licenses", info.Name)));
+                    eula.Files.Add(new MetaSuiteLanguageString(licenseFile.Language, Path.Combine(licenseFolder, info.Name)));
                 }
                 result.Add(eula);
             }

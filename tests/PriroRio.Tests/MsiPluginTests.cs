@@ -202,7 +202,17 @@ namespace PriroRio.Tests
         public void InstallsAnUpdateWhoseInstallerIsAlreadyUnpacked()
         {
             string products = TestEnvironment.InstalledProducts("{P-A} | 1.0 | Product A | " + ProductA + " | 1.0");
-            TestEnvironment.Unpacked(CacheLocation("Product A", "2.0"), ProductA, "2.0");
+            string unpacked = CacheLocation("Product A", "2.0");
+            TestEnvironment.Unpacked(unpacked, ProductA, "2.0");
+            // Two licences of one name, in a folder for each language.
+            foreach (string language in new[] { "en", "de" })
+            {
+                Directory.CreateDirectory(Path.Combine(unpacked, language));
+                File.WriteAllText(Path.Combine(unpacked, language, "license.txt"), language);
+            }
+            string updateInfo = Path.Combine(unpacked, "updateinfo.xml");
+            File.WriteAllText(updateInfo, File.ReadAllText(updateInfo).Replace("</client>", "<licenseFiles id=\"EULA\">" +
+                "<licenseFile language=\"0009\">en/license.txt</licenseFile><licenseFile language=\"0007\">de/license.txt</licenseFile></licenseFiles></client>"));
             using (UpdateServer server = new UpdateServer())
             {
                 server.Answer(0, server.Record("A-2.0", "Product A", ProductA, "2.0", "0.5", "missing.zip", "x"));
@@ -216,6 +226,10 @@ namespace PriroRio.Tests
 
                 string suite = File.ReadAllText(Path.Combine(Path.GetTempPath(), "UpdateServiceSuite.xml"));
                 Assert.Contains("<inputRoot>" + CacheLocation("Product A", "2.0") + "</inputRoot>", suite);
+                XmlDocument suiteXml = new XmlDocument();
+                suiteXml.LoadXml(suite);
+                Assert.Equal(new[] { "de", "en" }, suiteXml.SelectNodes("//EULA/file").Cast<XmlNode>()
+                    .Select(file => File.ReadAllText(Path.Combine(UpdateConstants.InstallerCacheDir, file.InnerText))).OrderBy(text => text).ToArray());
                 Assert.Contains(ProductA + " | 2.0", File.ReadAllText(products));
                 InstallHistoryEntry entry = Assert.Single(engine.GetInstallHistory());
                 Assert.Equal("Product A", entry.Title);
