@@ -211,7 +211,7 @@ namespace PriroRio.UpdatePluginBase
                 {
                     BaseUpdate update = (BaseUpdate)updates[selectedUpdate];
                     DownloadStatistics downloadStatistics = downloader.GetDownloadStatistics(update.DownloadUrl);
-                    if (!downloadStatistics.PreviouslyDownloaded)
+                    if (!downloadStatistics.PreviouslyDownloaded || forceDownloadStatisticLogging)
                     {
                         stats.LogDownloadedUpdate(update.Id, downloadStatistics);
                     }
