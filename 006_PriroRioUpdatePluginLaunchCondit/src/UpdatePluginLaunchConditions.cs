@@ -90,22 +90,29 @@ namespace PriroRio.UpdatePluginLaunchConditions
         {
             string downloadFile = Path.GetTempFileName();
             downloader = ObjectFactory.GetInstance<IDownloadManager>();
-            downloader.AddDownload("LaunchConditionEvaluation", downloadUrl, downloadFile, downloadChecksum);
-            downloader.StartDownload();
+            try
+            {
+                downloader.AddDownload("LaunchConditionEvaluation", downloadUrl, downloadFile, downloadChecksum);
+                downloader.StartDownload();
 
-            while (!downloader.IsError && !downloader.Finished)
-            {
-                Thread.Sleep(100);
-            }
+                while (!downloader.IsError && !downloader.Finished)
+                {
+                    Thread.Sleep(100);
+                }
 
-            if (!downloader.IsError)
-            {
-                IFileCompression fileCompression = ObjectFactory.GetNamedInstance<IFileCompression>("ZIP");
-                fileCompression.Uncompress(downloadFile, LaunchConditionEvaluationMSI.WritePath);
+                if (!downloader.IsError)
+                {
+                    IFileCompression fileCompression = ObjectFactory.GetNamedInstance<IFileCompression>("ZIP");
+                    fileCompression.Uncompress(downloadFile, LaunchConditionEvaluationMSI.WritePath);
+                }
+                else
+                {
+                    throw (new UpdateServiceException(ErrorType.NoErrorMessage, "Errror updating Launch Condition Evaluator", true));
+                }
             }
-            else
+            finally
             {
-                throw (new UpdateServiceException(ErrorType.NoErrorMessage, "Errror updating Launch Condition Evaluator", true));
+                File.Delete(downloadFile);
             }
         }
 
