@@ -230,7 +230,7 @@ class ToastManager
 			// Close this instance
 			toast.Dismiss();
 			
-			// The closed window leaves both maps; the next pass reads its file into a new one.
+			// The closed window leaves both maps; its file gets a new window when the folder is next loaded.
 			PermanentlyRemoveToast( toast );
 			return;
 		}
