@@ -225,7 +225,7 @@ namespace PriroRio.Tests
                 engine.Install(false);
 
                 string suite = File.ReadAllText(Path.Combine(Path.GetTempPath(), "UpdateServiceSuite.xml"));
-                Assert.Contains("<inputRoot>" + CacheLocation("Product A", "2.0") + "</inputRoot>", suite);
+                Assert.Contains("<inputRoot>" + unpacked + "</inputRoot>", suite);
                 XmlDocument suiteXml = new XmlDocument();
                 suiteXml.LoadXml(suite);
                 Assert.Equal(new[] { "de", "en" }, suiteXml.SelectNodes("//EULA/file").Cast<XmlNode>()
