@@ -3,6 +3,7 @@
  * whose path the registry-backed context reports.
  */
 using System.Linq;
+using PriroRio.Common;
 
 namespace TELRAVIK.UpdateService.LegacyExe
 {
@@ -14,8 +15,8 @@ namespace TELRAVIK.UpdateService.LegacyExe
             // For example, arguments a b and c become "a b" "c"; with no arguments this gives an
             // empty string.
             var allArgs = string.Join(" ", args.Select(a => "\"" + a + "\""));
-            PriroRio.Common.IContext ctx = new PriroRio.Common.Context(new PriroRio.Common.RegistryUtils());
-            var launcher = new PriroRio.Common.LaunchProcess();
+            IContext ctx = new Context(new RegistryUtils());
+            var launcher = new LaunchProcess();
             launcher.Launch(ctx.RegisteredUpdateServiceExe, allArgs, true, false);
         }
     }
