@@ -88,7 +88,7 @@ namespace PriroRio.Common {
 		/// compares false.
 		/// </summary>
 		public override bool Equals(object obj) {
-					return this == (obj as ToastButtonData);
+			return this == (obj as ToastButtonData);
 		}
 		
 		public override int GetHashCode()
@@ -127,9 +127,9 @@ namespace PriroRio.Common {
 		}
 
 		private void addElement(XmlDocument xmlDoc, XmlElement xmlElement, String elementName, String elementValue) {
-			XmlElement label = xmlDoc.CreateElement(elementName);
-			label.InnerText = elementValue;
-			xmlElement.AppendChild(label);
+			XmlElement element = xmlDoc.CreateElement(elementName);
+			element.InnerText = elementValue;
+			xmlElement.AppendChild(element);
 		}
 	}
 }
