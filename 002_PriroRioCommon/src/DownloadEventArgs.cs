@@ -12,7 +12,7 @@ namespace PriroRio.Common {
         long _completeFileSize;
         long _ticksPerByte;
         long _downloadedSize;
-        bool _isProgessKnown;
+        bool _isProgressKnown;
 
         public long CompleteFileSize {
             get {
@@ -36,11 +36,11 @@ namespace PriroRio.Common {
             _completeFileSize = completeFileSize;
             _downloadedSize = downloadedSize;
             _ticksPerByte = ticksPerByte;
-            _isProgessKnown = true;
+            _isProgressKnown = true;
         }
 
         public DownloadEventArgs() {
-            _isProgessKnown = false;
+            _isProgressKnown = false;
         }
 
         /// <summary>
@@ -61,7 +61,7 @@ namespace PriroRio.Common {
         }
 
         public bool IsProgressKnown {
-            get { return _isProgessKnown; }
+            get { return _isProgressKnown; }
         }
     }
 }

@@ -102,8 +102,8 @@ namespace PriroRio.Common
         void OnDownloadProgress(object sender, DownloadEventArgs e)
         {
             m_downloadInformation.IsProgressKnown = e.IsProgressKnown;
-            m_downloadInformation.CurrentSize = (((ulong)e.CompleteFileSize));
-            m_downloadInformation.CurrentSizeLeft = (((ulong)e.CompleteFileSize - (ulong)e.DownloadedSize));
+            m_downloadInformation.CurrentSize = (ulong)e.CompleteFileSize;
+            m_downloadInformation.CurrentSizeLeft = (ulong)e.CompleteFileSize - (ulong)e.DownloadedSize;
             m_downloadInformation.TotalTime = e.TimeRemaining;
         }
 
@@ -122,11 +122,11 @@ namespace PriroRio.Common
                 m_errorFatal = true;
                 ObjectFactory.GetInstance<IReport>().LogError("File does not exist after downloading.", "File: {0}", m_enumerator.Current.Name);
                 return;
-            } else if( new FileInfo(((DownloadItem)m_enumerator.Current).Local).Length == 0)
+            } else if( new FileInfo(m_enumerator.Current.Local).Length == 0)
             {
                 try
                 {
-                    File.Delete(((DownloadItem)m_enumerator.Current).Local);
+                    File.Delete(m_enumerator.Current.Local);
                 }
                 catch { }
                 m_error = true;
@@ -142,7 +142,7 @@ namespace PriroRio.Common
                 catch { }
                 m_error = true;
                 m_errorFatal = true;
-                ((DownloadItem)m_enumerator.Current).Statistics.Success = false;
+                m_enumerator.Current.Statistics.Success = false;
                 ObjectFactory.GetInstance<IReport>().LogError("Checksum match failed.", "File: {0}", m_enumerator.Current.Name);
                 return;
             }

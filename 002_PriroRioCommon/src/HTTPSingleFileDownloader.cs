@@ -75,17 +75,17 @@ namespace PriroRio.Common
                 long totalBytesRead = dlData.StartPoint;
                 DateTime startTime = DateTime.Now;
                 long currentStartBytes = totalBytesRead;
-                long speed = 0;
+                long ticksPerByte = 0;
                 while ((bytesRead = dlData.DownloadStream.Read(buffer, 0, ResponseBufferSize)) > 0)
                 {
-                    totalBytesRead += (long)bytesRead;
+                    totalBytesRead += bytesRead;
 
                     SaveReadIntoDestination(buffer, bytesRead);
 
-                    speed = ((DateTime.Now.Ticks - startTime.Ticks) / (totalBytesRead - currentStartBytes));
+                    ticksPerByte = (DateTime.Now.Ticks - startTime.Ticks) / (totalBytesRead - currentStartBytes);
 
                     if (dlData.IsProgressKnown)
-                        FireProgressEvent(totalBytesRead, dlData.FileSize, speed);
+                        FireProgressEvent(totalBytesRead, dlData.FileSize, ticksPerByte);
                     else
                         FireProgressEvent();
 
@@ -118,7 +118,7 @@ namespace PriroRio.Common
                 }
                 else
                 {
-                        m_errorFatal = false;
+                    m_errorFatal = false;
                 }
             }
             catch (Exception bubbleEx)
@@ -181,10 +181,10 @@ namespace PriroRio.Common
             }
         }
 
-        void FireProgressEvent(long readBytes, long bytesTotal, long timeRemaining)
+        void FireProgressEvent(long readBytes, long bytesTotal, long ticksPerByte)
         {
             if (ProgressChanged != null)
-                ProgressChanged(this, new DownloadEventArgs(bytesTotal, readBytes, timeRemaining));
+                ProgressChanged(this, new DownloadEventArgs(bytesTotal, readBytes, ticksPerByte));
         }
 
         void FireProgressEvent()
