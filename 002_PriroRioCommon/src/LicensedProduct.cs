@@ -20,7 +20,7 @@ namespace PriroRio.Common
 
         #endregion Private Members
 
-        #region Public Propeties
+        #region Public Properties
 
         public string Package
         {

@@ -25,7 +25,7 @@ namespace PriroRio.Common
 
         #endregion Private Members
 
-        #region Public Propeties
+        #region Public Properties
 
         public string Name
         {
@@ -50,6 +50,6 @@ namespace PriroRio.Common
             get { return m_culture; }
             set { m_culture = value; }
         }
+        #endregion Public Properties
     }
-    #endregion Public Properties
 }

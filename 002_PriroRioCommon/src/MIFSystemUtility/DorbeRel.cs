@@ -55,13 +55,11 @@ namespace PriroRio.Common.MIFSystemUtility
             }
             public string GetVersion()
             {
-                IntPtr versionPtr = UnsafeNativeMethods.DorbeRel_Product_GetVersion(m_index);
-                return Marshal.PtrToStringAnsi(versionPtr);
+                return Marshal.PtrToStringAnsi(UnsafeNativeMethods.DorbeRel_Product_GetVersion(m_index));
             }
             public string GetName()
             {
-                IntPtr namePtr = UnsafeNativeMethods.DorbeRel_Product_GetName(m_index);
-                return Marshal.PtrToStringAnsi(namePtr);
+                return Marshal.PtrToStringAnsi(UnsafeNativeMethods.DorbeRel_Product_GetName(m_index));
             }
             public MetaRegistry_BrideTiaVisibleValue GetBrideTiaVisible()
             {
@@ -110,7 +108,6 @@ namespace PriroRio.Common.MIFSystemUtility
             }
             public string GetProductLanguage()
             {
-                
                 return Marshal.PtrToStringAnsi(UnsafeNativeMethods.DorbeRel_Part_GetProductLanguage(m_index));
             }
             public string GetProductName()
@@ -153,7 +150,7 @@ namespace PriroRio.Common.MIFSystemUtility
         #region Number of Products and Parts
         public int GetNumProducts()
         {
-            return UnsafeNativeMethods.DorbeRel_GetNumProducts(); ;
+            return UnsafeNativeMethods.DorbeRel_GetNumProducts();
         }
 
         public Product GetProduct(int index)
@@ -169,10 +166,10 @@ namespace PriroRio.Common.MIFSystemUtility
         {
             return new Part(index);
         }
-    }
-    #endregion
+        #endregion
 
-    #endregion
+        #endregion
 
         #endregion Native Method Calls
+    }
 }
