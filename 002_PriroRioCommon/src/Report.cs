@@ -209,7 +209,7 @@ namespace PriroRio.Common
         /// Used internally to know when the full report functions should run or not
         /// </summary>
         /// <returns>True if should be posted</returns>
-        private bool _IsRepotingEnabled()
+        private bool _IsReportingEnabled()
         {
             if (this._isReportingToPipelineEnabled)
             {
@@ -272,7 +272,7 @@ namespace PriroRio.Common
         /// Writes to the log file
         /// </summary>
         /// <param name="message"></param>
-        private void WriteToRepotingFile(string message)
+        private void WriteToReportingFile(string message)
         {
             if (_isReportToFileEnabled)
             {
@@ -288,25 +288,25 @@ namespace PriroRio.Common
 
         public override bool QuerySubmit(uint maxHits, uint timeout)
         {
-            if (!_IsRepotingEnabled()) return true;
+            if (!_IsReportingEnabled()) return true;
             return base.QuerySubmit(maxHits, timeout);
         }
 
         public override void QueryReset()
         {
-            if (!_IsRepotingEnabled()) return;
+            if (!_IsReportingEnabled()) return;
             base.QueryReset();
         }
 
         public override bool QueryCheck(uint wait)
         {
-            if (!_IsRepotingEnabled()) return true;
+            if (!_IsReportingEnabled()) return true;
             return base.QueryCheck(wait);
         }
 
         public override void QueryCancel()
         {
-            if (!_IsRepotingEnabled()) return;
+            if (!_IsReportingEnabled()) return;
             base.QueryCancel();
         }
 
@@ -375,7 +375,7 @@ namespace PriroRio.Common
         #region Custom Report Group Functions
         private void LogCustomGroup(string name, string input, string value)
         {
-            if (!_IsRepotingEnabled()) return;
+            if (!_IsReportingEnabled()) return;
 
             try
             {
@@ -415,7 +415,7 @@ namespace PriroRio.Common
 
         public void LogCustomGroup(ReportGroup group)
         {
-            if (!_IsRepotingEnabled()) return;
+            if (!_IsReportingEnabled()) return;
 
             if (!IsValidReportItem(group))
             {
@@ -427,7 +427,7 @@ namespace PriroRio.Common
             try
             {
                 if (_isReportToFileEnabled)
-                    WriteToRepotingFile(String.Format("\n{0} - {1}", group.Name, DateTime.Now.ToString()));
+                    WriteToReportingFile(String.Format("\n{0} - {1}", group.Name, DateTime.Now.ToString()));
 
                 if (_isReportingToPipelineEnabled)
                     CheckResult(WsReportCreateGroup(_report, group.Name, out groupInt));
@@ -442,7 +442,7 @@ namespace PriroRio.Common
                 try
                 {
                     if (_isReportToFileEnabled)
-                        WriteToRepotingFile(String.Format("\t{0} = {1}", entry.Name, entry.Value));
+                        WriteToReportingFile(String.Format("\t{0} = {1}", entry.Name, entry.Value));
 
                     if (_isReportingToPipelineEnabled)
                         CheckResult(WsReportAddGroupEntry(_report, groupInt, entry.Name, entry.Value));

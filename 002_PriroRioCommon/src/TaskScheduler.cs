@@ -28,7 +28,7 @@ namespace PriroRio.Common
 
 
         /// <summary>
-        /// Task Scheudler constructor
+        /// Task Scheduler constructor
         /// </summary>
         /// <param name="regUtils">Registry utilities to use to access User's registry</param>
         /// <param name="report">Report object to report errors to</param>
@@ -98,8 +98,8 @@ namespace PriroRio.Common
         {
             try
             {
-                SchedulableTask jsE = new SchedulableTask(name, exe, lateExe, executionDate, frequency);
-                AddJobsPropertyData(jsE);
+                SchedulableTask task = new SchedulableTask(name, exe, lateExe, executionDate, frequency);
+                AddJobsPropertyData(task);
                 InvokeBackgroundApp();
                 return true;
             }

@@ -164,7 +164,7 @@ namespace PriroRio.Common
         }
 
         /// <summary>
-        /// Path of the toast exe
+        /// Path of the background task runner exe
         /// </summary>
         public static string SchedulerExe
         {
