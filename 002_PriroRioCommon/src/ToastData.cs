@@ -89,7 +89,7 @@ namespace PriroRio.Common
         const String ToastXmlButtonsBlock = "buttons";
         const String ToastXmlButtonTag = "button";
         const String ToastXmlButtonPositionAttr = "position";
-        const String ToastXmlButtonSignature = "Signature";
+        const String ToastXmlSignatureTag = "Signature";
         const String ToastXmlBackgroundTag = "background";
 
         #endregion
@@ -358,7 +358,7 @@ namespace PriroRio.Common
                         }
 
                         break;
-                    case ToastXmlButtonSignature:
+                    case ToastXmlSignatureTag:
                         // Lets an enveloped signature sit inside toastData; its content is checked
                         // only by VerifyXmlToast.
                         break;
@@ -400,13 +400,13 @@ namespace PriroRio.Common
             SignedXml signedToast = new SignedXml(xmlDocument);
 
             // verify there's one signature block
-            XmlNodeList nodeList = xmlDocument.GetElementsByTagName(ToastXmlButtonSignature);
+            XmlNodeList nodeList = xmlDocument.GetElementsByTagName(ToastXmlSignatureTag);
             // More than one Signature element counts as a failed verification, not as a rejected
             // signature, so the caller sees the exception rather than false.
             if (nodeList.Count != 1)
                 throw new CryptographicException("Verification failed: Must have one and only one signature");
 
-            // load the signature element into the SingedXml object
+            // load the signature element into the SignedXml object
             signedToast.LoadXml((XmlElement)nodeList[0]);
 
             // A valid signature alone is not enough. The loop below also requires that it covers
@@ -455,15 +455,15 @@ namespace PriroRio.Common
             // The family id is written under the "type" tag, which is where Parse reads it back
             // from.
             PopulateXmlToast(toastDocument, nodeToast, ToastXmlTypeTag, m_uniqueFamilyId);
-            PopulateXmlToast(toastDocument, nodeToast, ToastXmlIdTag, m_toastID.ToString());
+            PopulateXmlToast(toastDocument, nodeToast, ToastXmlIdTag, m_toastID);
             PopulateXmlToast(toastDocument, nodeToast, ToastXmlCreationDateTag, m_creationDate.ToString());
             // Dates are written with DateTime.ToString, in the current culture and without
             // fractions of a second.
             PopulateXmlToast(toastDocument, nodeToast, ToastXmlDisplayDateTag, m_displayDate.ToString());
 
             // create the widget info block
-            PopulateXmlToast(toastDocument, nodeToast, ToastXmlTitleTag, m_title.ToString());
-            PopulateXmlToast(toastDocument, nodeToast, ToastXmlTextTag, m_text.ToString());
+            PopulateXmlToast(toastDocument, nodeToast, ToastXmlTitleTag, m_title);
+            PopulateXmlToast(toastDocument, nodeToast, ToastXmlTextTag, m_text);
             // The enum name is written, so "UpdateService" or "NI" map back to the same value in
             // Parse.
             PopulateXmlToast(toastDocument, nodeToast, ToastXmlBackgroundTag, m_background.ToString());
@@ -511,7 +511,7 @@ namespace PriroRio.Common
         public override bool Equals(Object obj)
         {
             // All comparison is delegated to the == operator, so null or another type compares false.
-            return (this == (obj as ToastData)) ? true : false;
+            return this == (obj as ToastData);
         }
 
         public override int GetHashCode()

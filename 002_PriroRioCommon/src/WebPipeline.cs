@@ -115,7 +115,7 @@ namespace PriroRio.Common
                     // pipeline.
                     CheckResult( WsUdOpen( _idString, UpdateConstants.UpdateServiceVersion.ToString(), _database, _protocolVersion, UpdateConstants.Locale, out _pipelineHandle ) );
                 }
-                catch( Exception e ) { _log.LogError("WebPipeline:WebPipeline",(object)e); throw; }
+                catch( Exception e ) { _log.LogError("WebPipeline:WebPipeline",e); throw; }
             }
         }
         public void ResetPipeline()
@@ -160,7 +160,7 @@ namespace PriroRio.Common
         /// </summary>
         protected override int _Submit(uint maxHits, uint timeout)
         {
-            return (WsUdQuerySubmit(_pipelineHandle, maxHits, timeout));
+            return WsUdQuerySubmit(_pipelineHandle, maxHits, timeout);
         }
 
         protected override int _Check(uint wait)
