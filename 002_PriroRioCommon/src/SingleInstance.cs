@@ -58,7 +58,7 @@ namespace PriroRio.Common {
         /// then the domain and user name, then the caller's name, while BySystem gives "Global\"
         /// followed by the name alone.
         /// </summary>
-        private static string CreateMutexName( string userName, Uniqueness howUnique ) {
+        private static string CreateMutexName( string instanceName, Uniqueness howUnique ) {
 
             string name = string.Empty;
 
@@ -70,7 +70,7 @@ namespace PriroRio.Common {
                 name += System.Environment.UserDomainName + System.Environment.UserName;
             }
 
-            return "Global\\" + name + userName;
+            return "Global\\" + name + instanceName;
         }
 
     }

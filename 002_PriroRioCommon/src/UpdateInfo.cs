@@ -78,18 +78,18 @@ namespace PriroRio.Common
                 || new Version(node.Attributes["version"].InnerText) >= new Version(2, 0))
                 throw new NotImplementedException("Unable to parse client version: " + node.Attributes["version"]?.InnerText);
 
-            foreach (XmlNode nsitem in node.ChildNodes)
+            foreach (XmlNode child in node.ChildNodes)
             {
-                switch (nsitem.Name)
+                switch (child.Name)
                 {
                     case "requireSerialNumber":
-                        m_requiresSerialNumber = bool.Parse(nsitem.InnerText);
+                        m_requiresSerialNumber = bool.Parse(child.InnerText);
                         break;
                     case "licenseFiles":
-                        m_licenseFileGroups.Add(new UpdateInfoLicenseFileGroup(nsitem));
+                        m_licenseFileGroups.Add(new UpdateInfoLicenseFileGroup(child));
                         break;
                     case "installDirectory":
-                        m_installDirectories.Add(nsitem.InnerText);
+                        m_installDirectories.Add(child.InnerText);
                         break;
                 }
             }
@@ -102,22 +102,22 @@ namespace PriroRio.Common
                 throw new NotImplementedException("Unable to parse server version: " + node.Attributes["version"]?.InnerText);
                 
 
-            foreach (XmlNode nsitem in node.ChildNodes)
+            foreach (XmlNode child in node.ChildNodes)
             {
-                switch (nsitem.Name)
+                switch (child.Name)
                 {
                     case "UPC":
-                        m_updateProducts.Add(new UpdateInfoUpdateProduct(nsitem));
+                        m_updateProducts.Add(new UpdateInfoUpdateProduct(child));
                         break;
                     case "installConditions":
-                        foreach (XmlNode installCondition in nsitem)
+                        foreach (XmlNode installCondition in child)
                         {
                             if (installCondition is XmlElement)
                                 m_installConditions.Add(new UpdateInfoInstallCondition(installCondition));
                         }
                         break;
                     case "supportedHardware":
-                        foreach (XmlNode supportedHardware in nsitem)
+                        foreach (XmlNode supportedHardware in child)
                         {
                             if (supportedHardware is XmlElement)
                                 m_supportedHardware.Add(new UpdateInfoHardware(supportedHardware));

@@ -54,15 +54,15 @@ namespace PriroRio.Common
                 _name = node.Attributes["name"].InnerText;
             }
 
-            foreach (XmlNode node1 in node.ChildNodes)
+            foreach (XmlNode child in node.ChildNodes)
             {
-                switch (node1.Name)
+                switch (child.Name)
                 {
                     case "pnpString":
-                        _pnpstring = node1.InnerText;
+                        _pnpstring = child.InnerText;
                         break;
                     case "hardwareId":
-                        _hardwareId = node1.InnerText;
+                        _hardwareId = child.InnerText;
                         break;
                 }
             }

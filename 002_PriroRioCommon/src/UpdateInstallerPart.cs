@@ -11,7 +11,7 @@ namespace PriroRio.Common
         public UpdateInstallerPart(string name, string upgradeCode, Version version)
         {
             m_name = name;
-            m_guid = upgradeCode;
+            m_upgradeCode = upgradeCode;
             m_version = version;
 
             m_Incompatibilities = new List <ProductIncompatibility>();
@@ -32,7 +32,7 @@ namespace PriroRio.Common
                 if (node.Attributes["upgradeCode"] != null && node.Attributes["version"] != null)
                 {
                     m_name = node.Attributes["name"].InnerText;
-                    m_guid = node.Attributes["upgradeCode"].InnerText;
+                    m_upgradeCode = node.Attributes["upgradeCode"].InnerText;
                     m_version = new Version(node.Attributes["version"].InnerText);
                 }
                 else
@@ -111,7 +111,7 @@ namespace PriroRio.Common
         #region Private Members
 
         private string m_name;
-        private string m_guid;
+        private string m_upgradeCode;
         private Version m_version;
         private List<ProductIncompatibility> m_Incompatibilities;
         private List<ProductDependency> m_Dependencies;
@@ -128,8 +128,8 @@ namespace PriroRio.Common
 
         public string UpgradeCode
         {
-            set { m_guid = value; }
-            get { return m_guid; }
+            set { m_upgradeCode = value; }
+            get { return m_upgradeCode; }
         }
 
         public Version Version
