@@ -1,7 +1,7 @@
 /*
  * Keeps reminder windows keyed by file path, loaded from the toast folder, and shows each one once
  * its display date has passed, stacking shown toasts upward from the screen corner. Three maps
- * share the state: m_Toasts holds every loaded window, m_PosponedToasts holds the shown ones with
+ * share the state: m_Toasts holds every loaded window, m_DisplayedToasts holds the shown ones with
  * their stack slot, and m_ResourceMap maps a family id to the file that owns it. Each Refresh
  * rereads the folder, shows what is due and rearms the timer for the next hidden toast. When no
  * toast is on screen, it schedules the helper's task for the earliest pending toast and calls the
@@ -28,7 +28,7 @@ class ToastManager
 	private Dictionary<String,ToastForm>	m_Toasts;
 
 	//List of displayed toasts and their stack positions
-	private Dictionary<String,Int32>	m_PosponedToasts;
+	private Dictionary<String,Int32>	m_DisplayedToasts;
 
 	// Lookup from resource->toast
 	private Dictionary<String,String>	m_ResourceMap;
@@ -40,7 +40,7 @@ class ToastManager
 	/// Holds the file search pattern used by LoadToasts: the prefix, then a wildcard, then the
 	/// suffix.
 	/// </summary>
-	private string						m_suffix;
+	private string						m_searchPattern;
 
 	#endregion
 	#region Construction/Disposal
@@ -50,11 +50,11 @@ class ToastManager
 		this.m_HideToaster = hideToasterCallback;
 
 		this.m_Toasts			= new Dictionary<String,ToastForm>();
-		this.m_PosponedToasts	= new Dictionary<String, int>();
+		this.m_DisplayedToasts	= new Dictionary<String, int>();
 		this.m_ResourceMap		= new Dictionary<String,String>();
 
 		// Set up our filename prefix and suffix
-		m_suffix = string.Format( "{0}*{1}", ToastData.Prefix, ToastData.Suffix );
+		m_searchPattern = string.Format( "{0}*{1}", ToastData.Prefix, ToastData.Suffix );
 		
 		//Create a timer
 		this.m_Timer			= new Timer();
@@ -82,7 +82,7 @@ class ToastManager
 		ShowDueToasts();
 		
 		// Reinitialize if necessary
-		if ( this.m_Toasts.Count != this.m_PosponedToasts.Count )
+		if ( this.m_Toasts.Count != this.m_DisplayedToasts.Count )
 		{
 			// Toasts are waiting, schedule the next update for when they are due
 			// A toast due more than about 24.8 days ahead gets the longest interval; the tick rearms it.
@@ -136,8 +136,7 @@ class ToastManager
 			return TimeSpan.Zero;
 
 		//Return date span
-		TimeSpan diff				= nextUpdate - DateTime.Now;
-		return diff;
+		return nextUpdate - DateTime.Now;
 	}
 	#endregion
 	
@@ -157,7 +156,7 @@ class ToastManager
 		if ( !Directory.Exists( folder ) )
 			return false;
 
-		String[] toastfiles			= Directory.GetFiles( folder, m_suffix );
+		String[] toastfiles			= Directory.GetFiles( folder, m_searchPattern );
 
 		ToastForm.ToastClosedCallback del	= new ToastForm.ToastClosedCallback( OnToastClosed );
 
@@ -224,8 +223,8 @@ class ToastManager
 			throw new ArgumentException( "Toast is invalid" );
 		}
 
-		// If this is a pospone
-		if ( this.m_PosponedToasts.ContainsKey( toastname ) )
+		// If this toast is already displayed
+		if ( this.m_DisplayedToasts.ContainsKey( toastname ) )
 		{
 			// Close this instance
 			toast.Dismiss();
@@ -235,8 +234,8 @@ class ToastManager
 			return;
 		}
 
-		// Add to posponed toasts map
-		this.m_PosponedToasts.Add( toastname, 0 );
+		// Add to displayed toasts map
+		this.m_DisplayedToasts.Add( toastname, 0 );
 
 		//Display toast
 		toast.Show();
@@ -244,11 +243,11 @@ class ToastManager
 		try
 		{
 			// Move every displayed toast up one position
-			ArrayList list		= new ArrayList( this.m_PosponedToasts.Keys );
-			foreach ( String pospone in list )
+			ArrayList list		= new ArrayList( this.m_DisplayedToasts.Keys );
+			foreach ( String displayed in list )
 			{
-				this.m_PosponedToasts[pospone]++;
-				this.m_Toasts[pospone].SlideUpOne();
+				this.m_DisplayedToasts[displayed]++;
+				this.m_Toasts[displayed].SlideUpOne();
 			}
 		}
 		catch
@@ -266,7 +265,7 @@ class ToastManager
 		toast.Dismiss();
 
 		//If toast is displayed, make sure the toasts above it are moved
-		if( this.m_PosponedToasts.ContainsKey( toast.GetFilename() ) )
+		if( this.m_DisplayedToasts.ContainsKey( toast.GetFilename() ) )
 		{
 			// A shown toast goes through PermanentlyRemoveToast so the toasts above it drop down
 			// to close the gap.
@@ -284,33 +283,33 @@ class ToastManager
 		String toastname	= toast.GetFilename();
 
 		//Verify that toast is displayed
-		if( !this.m_Toasts.ContainsValue( toast ) || !this.m_PosponedToasts.ContainsKey( toastname ) )
+		if( !this.m_Toasts.ContainsValue( toast ) || !this.m_DisplayedToasts.ContainsKey( toastname ) )
 		{
 			//This should never happen.
 			throw new ArgumentException( "Toast is invalid" );
 		}
 
 		// Slot of the removed toast; toasts with a larger slot sit higher on screen.
-		Int32 itemIndex	= this.m_PosponedToasts[ toastname ];
+		Int32 itemIndex	= this.m_DisplayedToasts[ toastname ];
 		//Remove toast from toasts collection
-		this.m_PosponedToasts.Remove( toastname );
+		this.m_DisplayedToasts.Remove( toastname );
 		this.m_Toasts.Remove( toastname );
 		this.m_ResourceMap.Remove(toast.GetUniqueFamilyId());
 
 		//Move all toasts that appear after it
-		ArrayList list		= new ArrayList( this.m_PosponedToasts.Keys );
+		ArrayList list		= new ArrayList( this.m_DisplayedToasts.Keys );
 
-		//For each toast in the post-poned map
-		foreach ( String pospone in list )
+		//For each toast in the displayed map
+		foreach ( String displayed in list )
 		{
 			//If it is farther up than the current toast
-			if ( this.m_PosponedToasts[pospone] > itemIndex )
+			if ( this.m_DisplayedToasts[displayed] > itemIndex )
 			{
 				// Decrease its position
-				this.m_PosponedToasts[pospone]--;
+				this.m_DisplayedToasts[displayed]--;
 				// Example: with slots 1, 2 and 3 shown, removing slot 2 moves slot 3 to slot 2 and
 				// slides it down 142 pixels, while slot 1 stays where it is.
-				this.m_Toasts[pospone].SlideDownOne();
+				this.m_Toasts[displayed].SlideDownOne();
 			}
 		}
 	}
@@ -330,7 +329,7 @@ class ToastManager
 			}
 		}
 
-		if ( this.m_PosponedToasts.Count == 0 )
+		if ( this.m_DisplayedToasts.Count == 0 )
 		{
 			OnAllToastsFinished();
 		}
@@ -340,7 +339,7 @@ class ToastManager
 	{
 		// Called from ToastForm.Toast_Closed after a button has closed the window.
 		PermanentlyRemoveToast( closedToast );
-		if ( this.m_PosponedToasts.Count != 0 )
+		if ( this.m_DisplayedToasts.Count != 0 )
 			return;
 		OnAllToastsFinished();
 	}
