@@ -16,7 +16,7 @@ class Program
 {
 	// Enforce instance uniqueness
 	static HiddenManagerForm	s_Toaster = null;
-    static SingleInstance	s_si = new SingleInstance( "Toaster", SingleInstance.Uniqueness.BySystem );
+    static SingleInstance	s_SingleInstance = new SingleInstance( "Toaster", SingleInstance.Uniqueness.BySystem );
 
 	/// <summary>
 	/// The main entry point for the application.
@@ -40,7 +40,7 @@ class Program
 			Application.EnableVisualStyles();
 
 			// If there are no other toast managers, let's get the party started.
-			if ( Program.s_si.IsPrimaryInstance() )
+			if ( Program.s_SingleInstance.IsPrimaryInstance() )
 			{
 				s_Toaster	= new HiddenManagerForm();
 				Application.Run( s_Toaster );

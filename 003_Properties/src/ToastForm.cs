@@ -94,10 +94,10 @@ public class ToastForm : Form
 	/// In-place constructor. The toast will immediately be shown on the screen
 	/// </summary>
 	/// <param name="data"></param>
-	public ToastForm( ToastData data, Boolean bLittleToasterHeldHostage )
-		: this( data, (ToastClosedCallback)null )
+	public ToastForm( ToastData data, Boolean bIgnoring )
+		: this( data, null )
 	{
-		this.m_Ignoring = bLittleToasterHeldHostage;
+		this.m_Ignoring = bIgnoring;
 	}
 
 	/// <summary>
@@ -289,7 +289,7 @@ public class ToastForm : Form
 	{
 		if ( true == animated )
 		{
-			while ( position >= 0 )
+			if ( position >= 0 )
 			{
 				OffsetTarget( ( position * Height ) + ToastForm.ToastSpacing );
 				return;
