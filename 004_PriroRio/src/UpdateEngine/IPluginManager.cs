@@ -9,9 +9,9 @@ namespace PriroRio.UpdateEngine
     {
         bool LoadPlugins();
 
-        void AddPlugin(PriroRio.Common.IUpdatePlugin plugin);
+        void AddPlugin(IUpdatePlugin plugin);
 
-        List<PriroRio.Common.IUpdatePlugin> Plugins
+        List<IUpdatePlugin> Plugins
         {
             get;
         }

@@ -29,7 +29,7 @@ namespace PriroRio.UpdateEngine
             m_plugins = new List<IUpdatePlugin>();
         }
 
-    /// <summary>
+        /// <summary>
         /// Loads the needed plugins for the product.
         /// </summary>
         /// <returns>True if successfully loads required plugins, False if failure.</returns>
@@ -74,8 +74,7 @@ namespace PriroRio.UpdateEngine
                 {
                     if(null != pluginType.GetInterface(typeof(IUpdatePlugin).ToString()))
                     {
-                        IUpdatePlugin plugin = (IUpdatePlugin)Activator.CreateInstance(pluginType);
-                        return plugin;
+                        return (IUpdatePlugin)Activator.CreateInstance(pluginType);
                     }
                 }
             }
@@ -98,7 +97,7 @@ namespace PriroRio.UpdateEngine
             return false;
         }
 
-        //this attempts to prevent non-signed assemblies from loading, otherwise could load virus pluing
+        //this attempts to prevent non-signed assemblies from loading, otherwise could load virus plugin
         private static System.Reflection.Assembly LoadPluginFromName(PluginInfo pluginInfo)
         {
             System.Reflection.AssemblyName pluginName = new System.Reflection.AssemblyName();
@@ -130,9 +129,9 @@ namespace PriroRio.UpdateEngine
         public void AddPlugin(IUpdatePlugin plugin)
         {
             m_plugins.Add(plugin);
-            m_plugins.Sort(delegate(IUpdatePlugin plat, IUpdatePlugin pl2)
+            m_plugins.Sort(delegate(IUpdatePlugin plugin1, IUpdatePlugin plugin2)
                 {
-                    return plat.GetInstallOrder().CompareTo(pl2.GetInstallOrder());
+                    return plugin1.GetInstallOrder().CompareTo(plugin2.GetInstallOrder());
                 });
         }
     }

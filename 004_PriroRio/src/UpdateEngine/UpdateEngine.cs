@@ -154,9 +154,9 @@ namespace PriroRio.UpdateEngine
         /// <summary>
         /// Returns all updates in the update list for the same product as update
         /// </summary>
-        private static IEnumerable<EngineUpdate> OtherVersions(ListDelayRemove<EngineUpdate> m_UpdateList, EngineUpdate update)
+        private static IEnumerable<EngineUpdate> OtherVersions(ListDelayRemove<EngineUpdate> updateList, EngineUpdate update)
         {
-            foreach (EngineUpdate other in m_UpdateList)
+            foreach (EngineUpdate other in updateList)
             {
                 // Skip any pointer equality (e.g. same object)
                 if (update != other && other.IsSameProduct(update))
@@ -461,11 +461,9 @@ namespace PriroRio.UpdateEngine
                 }
 
                 bool saveTicks = false;
-                IUpdatePlugin pluginResults;
                 foreach (IUpdatePlugin plugin in AllPlugins())
                 {
-                    pluginResults = plugin;
-                    foreach (InstallHistoryEntry entry in pluginResults.GetInstallHistory())
+                    foreach (InstallHistoryEntry entry in plugin.GetInstallHistory())
                     {
                         LogStatistics(entry);
 
