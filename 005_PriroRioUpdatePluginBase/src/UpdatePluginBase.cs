@@ -89,7 +89,7 @@ namespace PriroRio.UpdatePluginBase
 
         public string Catalog
         {
-             get 
+            get
             {
                 return this.catalog; 
             }
@@ -159,7 +159,7 @@ namespace PriroRio.UpdatePluginBase
 
         public virtual void Download(DownloadFinished downloadFinished)
         {
-           if (updatesToDownload.Count > 0)
+            if (updatesToDownload.Count > 0)
             {
                 if (downloadFinished != null) downloadFinished();
             }
@@ -197,7 +197,7 @@ namespace PriroRio.UpdatePluginBase
         /// returns if this update has been downloaded
         /// </summary>
         /// <returns></returns>
-       public virtual bool IsDownloaded(int update)
+        public virtual bool IsDownloaded(int update)
         {
             return false;
         }
@@ -460,8 +460,8 @@ namespace PriroRio.UpdatePluginBase
 
         public static void RemoveOldDownloadCacheItems(List<string> currentFiles, string plugin)
         {
-             string[] keys = ObjectFactory.GetInstance<IUpdateConfig>().GetKeys(UpdateConfig.DownloadCacheSection + plugin, false);
-             List<string> oldFiles = new List<string>();
+            string[] keys = ObjectFactory.GetInstance<IUpdateConfig>().GetKeys(UpdateConfig.DownloadCacheSection + plugin, false);
+            List<string> oldFiles = new List<string>();
             foreach (string filePath in keys)
             {
                 if (!currentFiles.Contains(filePath))
