@@ -49,7 +49,7 @@ namespace PriroRio.UpdatePluginLaunchConditions
                 throw new Exception("Invalid status returned from server");
             }
 
-            // Cataloging stores the entire pipeline response, not just the body.
+            // The catalog stores the body of the pipeline response, not the whole packet.
             catalog = response["packet"]["body"].OuterXml;
 
             // Read the pipeline.
@@ -107,7 +107,7 @@ namespace PriroRio.UpdatePluginLaunchConditions
                 }
                 else
                 {
-                    throw (new UpdateServiceException(ErrorType.NoErrorMessage, "Errror updating Launch Condition Evaluator", true));
+                    throw new UpdateServiceException(ErrorType.NoErrorMessage, "Errror updating Launch Condition Evaluator", true);
                 }
             }
             finally
@@ -129,15 +129,15 @@ namespace PriroRio.UpdatePluginLaunchConditions
             {
                 pipeline.QueryAddTerm("status", "live");
             }
-            string pluginVersion = LaunchConditionEvaluationMSI.Version.ToString();
+            string installedVersion = LaunchConditionEvaluationMSI.Version.ToString();
             // Get all MSI plugin updates.
             pipeline.QueryAddTerm("pluginType", "MSI");
             // Get all launch condition updates.
             pipeline.QueryAddTerm("updateProductCode", UpdateConstants.LaunchConditionsUPC);
             // Which new updates to the installed UPC is greater than the installed version?
-            pipeline.QueryAddText("updateProductVersion", pluginVersion, false, WsCompareType.WsCompareType_GreaterThan);
+            pipeline.QueryAddText("updateProductVersion", installedVersion, false, WsCompareType.WsCompareType_GreaterThan);
             // Look for any launch condition updates specifying a minimum version less than or equal to the installed version.
-            pipeline.QueryAddText("minimumVersionTheUpdateWillUpdate", pluginVersion, false, WsCompareType.WsCompareType_LessThanEqual);
+            pipeline.QueryAddText("minimumVersionTheUpdateWillUpdate", installedVersion, false, WsCompareType.WsCompareType_LessThanEqual);
             // Close the AND group.
             pipeline.QueryCloseGroup();
             // Submit the query to the server.
