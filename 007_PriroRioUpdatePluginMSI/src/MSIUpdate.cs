@@ -77,7 +77,7 @@ namespace PriroRio.UpdatePluginMSI
         {
             MSIUpdate msiUpdate = new MSIUpdate();
             XmlDocument doc = new XmlDocument();
-            int i = 0;
+            int requiredFieldCount = 0;
             try
             {
                 doc.LoadXml(xml);
@@ -90,19 +90,19 @@ namespace PriroRio.UpdatePluginMSI
                         {
                             case "downloadUrl":
                                 msiUpdate.DownloadUrl = childNode.InnerText;
-                                i++;
+                                requiredFieldCount++;
                                 break;
                             case "downloadChecksum":
                                 msiUpdate.DownloadChecksum = childNode.InnerText;
-                                i++;
+                                requiredFieldCount++;
                                 break;
                             case "updateProductCode":
                                 msiUpdate.UpdateProductCode = childNode.InnerText;
-                                i++;
+                                requiredFieldCount++;
                                 break;
                             case "updateProductVersion":
                                 msiUpdate.UpdateProductVersion = new Version(childNode.InnerText);
-                                i++;
+                                requiredFieldCount++;
                                 break;
                             case "updateMinimumVersion":
                                 msiUpdate.UpdateMinimumVersion = new Version(childNode.InnerText);
@@ -112,7 +112,7 @@ namespace PriroRio.UpdatePluginMSI
                         }
                     }
                     // If all four fields weren't filled in, then there's something wrong with the plugin feed.
-                    if (i != 4)
+                    if (requiredFieldCount != 4)
                     {
                         throw new ArgumentException("Not all required information present");
                     }

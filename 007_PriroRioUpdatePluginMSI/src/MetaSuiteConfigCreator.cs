@@ -82,7 +82,7 @@ namespace PriroRio.UpdatePluginMSI
             MetaSuiteCustomTextString strings = new MetaSuiteCustomTextString(UpdateConstants.UpdateServicePipelineName, "STR_GLOBAL_WINDOWTITLE");
             foreach (string language in metaSuiteLanguages)
             {
-                config.Localization.SupportedLangauges.Add(language);
+                config.Localization.SupportedLanguages.Add(language);
                 MetaSuiteCustomText text = new MetaSuiteCustomText(language);
                 text.Strings.Add(strings);
                 config.CustomText.Add(text);

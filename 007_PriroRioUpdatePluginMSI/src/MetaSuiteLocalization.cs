@@ -8,13 +8,13 @@ namespace PriroRio.UpdatePluginMSI
     /// </summary>
     public class MetaSuiteLocalization
     {
-        private List<string> supportedLangauges = new List<string>();
+        private List<string> supportedLanguages = new List<string>();
 
         [XmlElement("language")]
-        public List<string> SupportedLangauges
+        public List<string> SupportedLanguages
         {
-            get { return supportedLangauges; }
-            set { supportedLangauges = value; }
+            get { return supportedLanguages; }
+            set { supportedLanguages = value; }
         }
     }
 }
