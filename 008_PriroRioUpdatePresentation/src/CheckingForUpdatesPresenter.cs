@@ -25,10 +25,7 @@ namespace PriroRio.UpdatePresentation
 
         BackgroundWorker systemInformationCollector;
         BackgroundWorker checkForUpdates;
-        /// <summary>
-        /// Despite its name, this worker runs the evaluation step.
-        /// </summary>
-        BackgroundWorker copyUpdates;
+        BackgroundWorker updatesEvaluator;
         IUpdateEngine engine;
         #endregion
 
@@ -75,7 +72,7 @@ namespace PriroRio.UpdatePresentation
             // whole chain from system collection.
             InitializeBackgroundWorker(ref systemInformationCollector, new DoWorkEventHandler(OnCollectSystemInformationDoWork), new RunWorkerCompletedEventHandler(OnCollectSystemInformationCompleted));
             InitializeBackgroundWorker(ref checkForUpdates, new DoWorkEventHandler(OnCheckForUpdatesDoWork), new RunWorkerCompletedEventHandler(OnCheckForUpdatesCompleted));
-            InitializeBackgroundWorker(ref copyUpdates, new DoWorkEventHandler(OnEvaluateUpdatesDoWork), new RunWorkerCompletedEventHandler(OnEvaluateUpdatesCompleted));
+            InitializeBackgroundWorker(ref updatesEvaluator, new DoWorkEventHandler(OnEvaluateUpdatesDoWork), new RunWorkerCompletedEventHandler(OnEvaluateUpdatesCompleted));
 
             systemInformationCollector.RunWorkerAsync();
         }
@@ -97,7 +94,7 @@ namespace PriroRio.UpdatePresentation
         {
             systemInformationCollector.CancelAsync();
             checkForUpdates.CancelAsync();
-            copyUpdates.CancelAsync();
+            updatesEvaluator.CancelAsync();
         }
 
         void OnCollectSystemInformationDoWork(object sender, DoWorkEventArgs e)
@@ -210,7 +207,7 @@ namespace PriroRio.UpdatePresentation
             if (parentPresenter.Exception == null)
             {
                 checkingForUpdatesPageView.StartEvaluatingProgress();
-                copyUpdates.RunWorkerAsync();
+                updatesEvaluator.RunWorkerAsync();
             }
             else
             {
@@ -241,7 +238,7 @@ namespace PriroRio.UpdatePresentation
 
         void OnEvaluateUpdatesCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            if (!copyUpdates.IsBusy)
+            if (!updatesEvaluator.IsBusy)
             {
                 checkingForUpdatesPageView.StopEvaluatingProgress();
             }
@@ -279,13 +276,13 @@ namespace PriroRio.UpdatePresentation
 
             if (checkingForUpdatesPageView.AskUserToUpdateUpdateService())
             {
-                ISelfUpdaterLauncher ssu = ObjectFactory.GetInstance<ISelfUpdaterLauncher>();
+                ISelfUpdaterLauncher selfUpdater = ObjectFactory.GetInstance<ISelfUpdaterLauncher>();
 
                 try
                 {
                     // Once the self-updater has been launched, this wizard closes; if the launch
                     // fails, the error page explains why.
-                    ssu.LaunchSelfUpdater(false);
+                    selfUpdater.LaunchSelfUpdater(false);
                     parentPresenter.Close();
                 }
                 catch (UpdateServiceException ex)

@@ -34,7 +34,7 @@ namespace PriroRio.UpdatePresentation
     {
       get
       {
-	return m_source.Configs["UI"].Contains("newInstallAsk");
+        return m_source.Configs["UI"].Contains("newInstallAsk");
       }
     }
 
@@ -110,13 +110,13 @@ namespace PriroRio.UpdatePresentation
       }
     }
 
-	  public bool IsCheckForUpdates
-	  {
-	    get
-		{
-          return m_source.Configs["UI"].Contains("checkForUpdates");
-	    }
-	  }
+    public bool IsCheckForUpdates
+    {
+      get
+      {
+        return m_source.Configs["UI"].Contains("checkForUpdates");
+      }
+    }
 
     public string Page
     {
@@ -142,8 +142,7 @@ namespace PriroRio.UpdatePresentation
     {
       get
       {
-        string ret = " -newInstall";
-        return ret;
+        return " -newInstall";
       }
     }
 

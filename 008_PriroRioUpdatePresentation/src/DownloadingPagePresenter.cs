@@ -92,7 +92,7 @@ namespace PriroRio.UpdatePresentation
                         // Decimal division keeps the fraction before scaling: a 200-byte file with
                         // 50 bytes left gives 150 / 200 * 100 = 75 percent. A zero size is shown
                         // as 0 to avoid division by zero.
-                        downloadingPageView.SetCurrentProgress(100, (int)((((decimal)sizeDownloaded) / (decimal)info.CurrentSize) * 100));
+                        downloadingPageView.SetCurrentProgress(100, (int)((decimal)sizeDownloaded / info.CurrentSize * 100));
                     }
                     else
                     {

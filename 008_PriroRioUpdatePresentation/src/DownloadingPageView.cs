@@ -22,9 +22,9 @@ namespace PriroRio.UpdatePresentation
         public void SetTotalProgress(int max, int value) { SetProgress(totalProgress, max, value); }
         public void SetCurrentProgress(int max, int value) { SetProgress(currentProgress, max, value); }
 
-        public void SetOverallLabelDownloading(int current, int overall, TimeSpan currentTime)
+        public void SetOverallLabelDownloading(int current, int overall, TimeSpan timeLeft)
         {
-            overallLabel.Text = String.Format("Downloading update {0} of {1}, {2:hh\\:mm\\:ss} left", current, overall, currentTime);
+            overallLabel.Text = String.Format("Downloading update {0} of {1}, {2:hh\\:mm\\:ss} left", current, overall, timeLeft);
         }
 
         public void SetOverallLabelDownloading(int current, int overall)
@@ -32,9 +32,9 @@ namespace PriroRio.UpdatePresentation
             overallLabel.Text = String.Format("Downloading update {0} of {1}", current, overall);
         }
 
-        public void SetCurrentLabelDownloading(string name, ulong sizeLeft, ulong sizeTotal)
+        public void SetCurrentLabelDownloading(string name, ulong sizeDownloaded, ulong sizeTotal)
         {
-            currentLabel.Text = String.Format("{0}: {1} of {2} KB", name, sizeLeft / 1024, sizeTotal / 1024);
+            currentLabel.Text = String.Format("{0}: {1} of {2} KB", name, sizeDownloaded / 1024, sizeTotal / 1024);
         }
 
         public void SetOverallLabelUncompressing()

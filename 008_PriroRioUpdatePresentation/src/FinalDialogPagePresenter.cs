@@ -56,10 +56,10 @@ namespace PriroRio.UpdatePresentation
 
       List<InstallHistoryEntry> list = updateEngine.GetInstallHistory();
 
-      foreach (InstallHistoryEntry de in list)
+      foreach (InstallHistoryEntry entry in list)
       {
-        m_view.AddHistoryEntry(de.Title, de.Success);
-        if (!de.Success)
+        m_view.AddHistoryEntry(entry.Title, entry.Success);
+        if (!entry.Success)
           m_view.DisplayItemFailedMessage();
       }
     }

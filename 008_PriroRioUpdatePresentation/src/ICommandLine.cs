@@ -16,7 +16,7 @@ namespace PriroRio.UpdatePresentation
     bool IsRebootRequired { get; }
     bool IsCacheChange { get; }
     bool IsCommandLineDisable { get; }
-	bool IsCheckForUpdates { get; }
+    bool IsCheckForUpdates { get; }
     string Page { get; }
     string Locale { get; }
     string GetNewInstallCommands { get; }

@@ -9,9 +9,9 @@ namespace PriroRio.UpdatePresentation
 	{
 		void SetTotalProgress(int max, int value);
 		void SetCurrentProgress(int max, int value);
-		void SetOverallLabelDownloading(int current, int overall, TimeSpan currentTime);
+		void SetOverallLabelDownloading(int current, int overall, TimeSpan timeLeft);
 		void SetOverallLabelDownloading(int current, int overall);
-		void SetCurrentLabelDownloading(string name, ulong sizeLeft, ulong sizeTotal);
+		void SetCurrentLabelDownloading(string name, ulong sizeDownloaded, ulong sizeTotal);
 		void SetOverallLabelUncompressing();
 		void SetCurrentLabelUncompressing(int current, int total);
 		void SetCurrentProgressContinuous();

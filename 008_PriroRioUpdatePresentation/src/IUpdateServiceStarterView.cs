@@ -23,7 +23,7 @@ namespace PriroRio.UpdatePresentation
 
       void ShowCacheRemovingDialog();
       void HideCacheRemovingDialog();
-      void SetCacheRemovingDialogProgress(int i, int count);
+      void SetCacheRemovingDialogProgress(int current, int count);
       void ToastNewInstallMessage();
       bool DisplayNewInstallMessage();
     }

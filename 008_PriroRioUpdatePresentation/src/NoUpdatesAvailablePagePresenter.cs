@@ -32,8 +32,7 @@ namespace PriroRio.UpdatePresentation
 
     public override void Display()
     {
-      UIElements uie = UIElements.FinishButton | UIElements.OptionsLink;
-      parentPresenter.EnableUIElements(uie);
+      parentPresenter.EnableUIElements(UIElements.FinishButton | UIElements.OptionsLink);
     }
 
     public override string HelpPage

@@ -52,11 +52,11 @@ namespace PriroRio.UpdatePresentation
         return;
       if (HandleChangeCacheStateCommandLine(line))
         return;
-      if (HandleCommandLineDisablingCache(line))
+      if (HandleChangeGlobalStateCommandLine(line))
         return;
       if (ChangePage(line))
         return;
-      if (HandleSSCECommandLine(line))
+      if (HandleSecondInstanceCommandLine(line))
         return;
 
       IUpdateServiceAccessMode configuration = ObjectFactory.GetInstance<IUpdateServiceAccessMode>();  
@@ -106,7 +106,7 @@ namespace PriroRio.UpdatePresentation
 
     #region message loop handlers
 
-    private bool HandleSSCECommandLine(ICommandLine line)
+    private bool HandleSecondInstanceCommandLine(ICommandLine line)
     {
       if (m_singleInstance == false)
       {
@@ -117,7 +117,7 @@ namespace PriroRio.UpdatePresentation
       return false;
     }
 
-    private bool HandleCommandLineDisablingCache(ICommandLine line)
+    private bool HandleChangeGlobalStateCommandLine(ICommandLine line)
     {
       if (line.IsCommandLineDisable)
       {
@@ -158,15 +158,15 @@ namespace PriroRio.UpdatePresentation
 
     private void SetNewInstallDefaultOptions()
     {
-      IUpdateOptions uo = ObjectFactory.GetInstance<IUpdateOptions>();
+      IUpdateOptions options = ObjectFactory.GetInstance<IUpdateOptions>();
 
-      uo.ScheduleDay = (OptionsScheduleDays)System.DateTime.Now.DayOfWeek;
-      uo.ScheduleHour = System.DateTime.Now.Hour;
-      uo.ScheduledChecking = true;
-      uo.ToastWarningUpdates = true;
-      uo.UpdateSelection = OptionsUpdateSelection.Critical;
+      options.ScheduleDay = (OptionsScheduleDays)System.DateTime.Now.DayOfWeek;
+      options.ScheduleHour = System.DateTime.Now.Hour;
+      options.ScheduledChecking = true;
+      options.ToastWarningUpdates = true;
+      options.UpdateSelection = OptionsUpdateSelection.Critical;
       IBackgroundChecker backgroundChecker = ObjectFactory.GetInstance<IBackgroundChecker>();
-      backgroundChecker.ScheduleBackgroundChecking(true, uo.ScheduleDay, uo.ScheduleHour);
+      backgroundChecker.ScheduleBackgroundChecking(true, options.ScheduleDay, options.ScheduleHour);
     }
 
     private bool HandleNewInstallConfigureCommandLine(ICommandLine line)
@@ -278,8 +278,7 @@ namespace PriroRio.UpdatePresentation
         for (int i = 0; i < newUpdatesCount; ++i)
         {
           UpdateBase u = updateEngine.GetUpdate(i);
-          bool critical = u.Critical;
-          if ((critical && options.UpdateSelection == OptionsUpdateSelection.Critical ||
+          if ((u.Critical && options.UpdateSelection == OptionsUpdateSelection.Critical ||
             options.UpdateSelection == OptionsUpdateSelection.All ) &&
             (options.ToastWarningUpdates || u.WarningMessages.Count == 0) &&
             false == u.Toasted &&
@@ -396,18 +395,17 @@ namespace PriroRio.UpdatePresentation
 
     private static IpcRemoteObject GetRemoteObject()
     {
-      IpcChannel cc = new IpcChannel("UpdateServiceIpcClient");
-      ChannelServices.RegisterChannel(cc, false);
-      IpcRemoteObject ro = (IpcRemoteObject)Activator.GetObject(typeof(IpcRemoteObject), "ipc://UpdateServiceIpcServer/IpcRemoteObject");	
-      return ro;
+      IpcChannel channel = new IpcChannel("UpdateServiceIpcClient");
+      ChannelServices.RegisterChannel(channel, false);
+      return (IpcRemoteObject)Activator.GetObject(typeof(IpcRemoteObject), "ipc://UpdateServiceIpcServer/IpcRemoteObject");
     }
 
     private static void StartIpcServer()
     {
       try
       {
-        IpcChannel tc = new IpcChannel("UpdateServiceIpcServer");
-        ChannelServices.RegisterChannel(tc, false);
+        IpcChannel channel = new IpcChannel("UpdateServiceIpcServer");
+        ChannelServices.RegisterChannel(channel, false);
         RemotingConfiguration.RegisterWellKnownServiceType(typeof(IpcRemoteObject), "IpcRemoteObject", WellKnownObjectMode.Singleton);
       }
       catch (Exception ex)

@@ -128,11 +128,11 @@ namespace PriroRio.UpdatePresentation
             Application.DoEvents();
         }
 
-        public void SetCacheRemovingDialogProgress(int i, int count)
+        public void SetCacheRemovingDialogProgress(int current, int count)
         {
             cacheRemovingProgress.Style = ProgressBarStyle.Continuous;
             cacheRemovingProgress.Maximum = Math.Max(count, 1);
-            cacheRemovingProgress.Value = Math.Min(i, cacheRemovingProgress.Maximum);
+            cacheRemovingProgress.Value = Math.Min(current, cacheRemovingProgress.Maximum);
             Application.DoEvents();
         }
 
